@@ -1,0 +1,18 @@
+using FrameSDK.Controllers;
+using FrameSDK.Logging.Models;
+using FrameSDK.Logging.Services;
+
+namespace FrameSDK.FrameApi.Controllers.Log
+{
+    /// <summary>
+    /// Base endpoints for the action log.
+    /// </summary>
+    public abstract class ActionController : BaseController<ActionService, ActionModel>
+    {
+        public ActionController(ActionService us)
+            : base(us)
+        {
+
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+using System.Threading.Tasks;
+using FrameSDK.Controllers;
+using FrameSDK.FrameApi.Models;
+using FrameSDK.FrameApi.Services;
+using Microsoft.AspNetCore.Mvc;
+
+namespace FrameSDK.FrameApi.Controllers
+{
+    /// <summary>
+    /// Rights endpoints; GetModule lists modules of one system.
+    /// </summary>
+    public abstract class RightsController : BaseController<RightsService, RightsModel>
+    {
+        public RightsController(RightsService us) : base(us) { }
+
+        [HttpGet("module/{systemNo}")]
+        public async Task<Array> GetModule(string systemNo)
+        {
+            return await Service.GetModule(systemNo);
+        }
+    }
+}

@@ -1,0 +1,47 @@
+using System.Security.Cryptography;
+using System.IO;
+
+namespace FrameSDK.Help
+{
+    public static class DESHelper
+    {
+        public static byte[] _KEY = new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
+        public static byte[] _IV = new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
+
+        public static string DesEncrypt(string normalTxt)
+        {
+            DESCryptoServiceProvider descsp = new DESCryptoServiceProvider();
+            int intKeySize = descsp.KeySize;
+
+            MemoryStream mStream = new MemoryStream();
+            CryptoStream cStream = new CryptoStream(mStream, descsp.CreateEncryptor(_KEY, _IV), CryptoStreamMode.Write);
+            StreamWriter sWriter = new StreamWriter(cStream);
+            sWriter.Write(normalTxt);
+            sWriter.Flush();
+            cStream.FlushFinalBlock();
+            sWriter.Flush();
+            return System.Convert.ToBase64String(mStream.GetBuffer(), 0, (int)mStream.Length);
+        }
+
+        public static string DesDecrypt(string securityTxt)
+        {
+            byte[] byteArray;
+            try
+            {
+                securityTxt = securityTxt.Replace("_%_", "/");
+                securityTxt = securityTxt.Replace("-%-", "#");
+                byteArray = Convert.FromBase64String(securityTxt);
+            }
+            catch
+            {
+                return null;
+            }
+
+            DESCryptoServiceProvider descsp = new DESCryptoServiceProvider();
+            MemoryStream mStream = new MemoryStream(byteArray);
+            CryptoStream cStream = new CryptoStream(mStream, descsp.CreateDecryptor(_KEY, _IV), CryptoStreamMode.Read);
+            StreamReader sReader = new StreamReader(cStream);
+            return sReader.ReadToEnd();
+        }
+    }
+}
