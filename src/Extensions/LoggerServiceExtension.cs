@@ -7,13 +7,13 @@ namespace FrameSDK.Extensions
     public static class LoggerServiceExtension
     {
         /// <summary>
-        /// Builds a logger tagged with the app name from FrameConfig plus the controller, action
-        /// and user.
+        /// Builds a logger tagged with the controller, action and user; the app name is the one the
+        /// logger service carries.
         /// </summary>
         public static FrameLogger CreateLogger(this ILoggerService loggerService, string controllerName,
             string actionName, string userNo, string userName)
         {
-            return new FrameLogger(loggerService, FrameConfig.AppName, controllerName, actionName, userNo, userName);
+            return new FrameLogger(loggerService, controllerName, actionName, userNo, userName);
         }
     }
 }

@@ -261,7 +261,7 @@ namespace FrameSDK.Help
         }
 
         public static async Task<object> ExecuteScalarAsync(string connString
-            , string commandText, DbParameter[] commandParameters)
+            , string commandText, params DbParameter[] commandParameters)
         {
             return await ExecuteScalarAsync(connString, commandText, commandParameters, -1);
         }

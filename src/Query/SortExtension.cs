@@ -8,7 +8,7 @@ namespace FrameSDK.Query;
 /// property's exact type, because Expression.Lambda&lt;Func&lt;T, TKey&gt;&gt; throws when the body
 /// type differs.
 /// </summary>
-public class SortExtension
+public static class SortExtension
 {
     private static Type kString = typeof(string);
     private static Type kDateTime = typeof(DateTime);
@@ -32,7 +32,7 @@ public class SortExtension
     /// Maps the run-time property type to the generic key type. Types are compared by identity, so
     /// int and int? are separate entries and both must be listed.
     /// </summary>
-    public static IQueryable<T> OrderBy<T>(IQueryable<T> query,
+    public static IQueryable<T> OrderBy<T>(this IQueryable<T> query,
         ParameterExpression parameter, string prop, Type propertyType, OrderType orderType, bool isThen)
     {
         if (propertyType == kString)

@@ -3,6 +3,7 @@ using System.Data.Common;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
+using Microsoft.EntityFrameworkCore;
 
 namespace FrameSDK.Services
 {
@@ -96,6 +97,24 @@ namespace FrameSDK.Services
         public FrameJsonResult ToJsonResult()
         {
             return new FrameJsonResult(ToJsonString());
+        }
+    }
+}
+
+namespace FrameSDK.Services
+{
+    public static class CustomDataExtensions
+    {
+        /// <summary>
+        /// Adds "systemInfo" as the log services do: systemNo and systemName of every system,
+        /// untracked and ordered by sort. The service's context must be the FrameApi
+        /// UserInfoContext.
+        /// </summary>
+        public static async Task AddSystemInfo<TModel>(BaseService<TModel> service) where TModel : class
+        {
+            var systemInfo = await service.DB.Set<FrameSDK.FrameApi.Models.SystemInfoModel>().AsNoTracking().OrderBy(s => s.sort)
+                .Select(s => new { s.systemNo, s.systemName }).ToListAsync();
+            service.AddInitData("systemInfo", systemInfo);
         }
     }
 }

@@ -68,7 +68,7 @@ namespace FrameSDK.Services
             return await MSDBHelp.ExecuteNonQueryAsync(_connStr, commandText);
         }
 
-        public async Task<int> ExecuteNonQueryAsync(string commandText, DbParameter[] commandParameters)
+        public async Task<int> ExecuteNonQueryAsync(string commandText, params DbParameter[] commandParameters)
         {
             return await MSDBHelp.ExecuteNonQueryAsync(_connStr, commandText, commandParameters);
         }
@@ -115,7 +115,7 @@ namespace FrameSDK.Services
             return await MSDBHelp.ExecuteScalarAsync(_connStr, new SqlCommand(commandText) { CommandTimeout = timeout });
         }
 
-        public async Task<object> ExecuteScalarAsync(string commandText, DbParameter[] commandParameters)
+        public async Task<object> ExecuteScalarAsync(string commandText, params DbParameter[] commandParameters)
         {
             return await MSDBHelp.ExecuteScalarAsync(_connStr, commandText, commandParameters, -1);
         }

@@ -55,7 +55,7 @@ namespace FrameSDK.Services
         public async Task<int> ExecuteNonQueryAsync(string commandText)
             => await ODBCHelp.ExecuteNonQueryAsync(_connStr, commandText);
 
-        public async Task<int> ExecuteNonQueryAsync(string commandText, DbParameter[] commandParameters)
+        public async Task<int> ExecuteNonQueryAsync(string commandText, params DbParameter[] commandParameters)
             => await ODBCHelp.ExecuteNonQueryAsync(_connStr, commandText, commandParameters);
 
         public async Task<int> ExecuteNonQueryAsync(string commandText, DbParameter[] commandParameters, CommandType xtype)
@@ -92,7 +92,7 @@ namespace FrameSDK.Services
         /// <summary>
         /// Overloads without a timeout pass -1 to the helper.
         /// </summary>
-        public async Task<object> ExecuteScalarAsync(string commandText, DbParameter[] commandParameters)
+        public async Task<object> ExecuteScalarAsync(string commandText, params DbParameter[] commandParameters)
             => await ODBCHelp.ExecuteScalarAsync(_connStr, commandText, commandParameters, -1);
 
         public async Task<object> ExecuteScalarAsync(string commandText, DbParameter[] commandParameters, int timeout)

@@ -78,7 +78,7 @@ namespace FrameSDK.Services
             return await PGDBHelp.ExecuteNonQueryAsync(_connStr, commandText);
         }
 
-        public async Task<int> ExecuteNonQueryAsync(string commandText, DbParameter[] commandParameters)
+        public async Task<int> ExecuteNonQueryAsync(string commandText, params DbParameter[] commandParameters)
         {
             return await PGDBHelp.ExecuteNonQueryAsync(_connStr, commandText, commandParameters);
         }
@@ -123,7 +123,7 @@ namespace FrameSDK.Services
             return await PGDBHelp.ExecuteScalarAsync(_connStr, commandText, timeout);
         }
 
-        public async Task<object> ExecuteScalarAsync(string commandText, DbParameter[] commandParameters)
+        public async Task<object> ExecuteScalarAsync(string commandText, params DbParameter[] commandParameters)
         {
             return await PGDBHelp.ExecuteScalarAsync(_connStr, commandText, commandParameters);
         }

@@ -1,5 +1,10 @@
 using FrameSDK.FrameApi.Models;
 using Microsoft.EntityFrameworkCore;
+using UserInfoModel = FrameSDK.UserInfo.Models.UserInfoModel;
+using CompanyModel = FrameSDK.UserInfo.Models.CompanyModel;
+using DepartmentModel = FrameSDK.UserInfo.Models.DepartmentModel;
+using RolesModel = FrameSDK.UserInfo.Models.RolesModule;
+using RoleRightsModel = FrameSDK.UserInfo.Models.RoleRightsModule;
 
 namespace FrameSDK.FrameApi.Contexts
 {
@@ -33,5 +38,6 @@ namespace FrameSDK.FrameApi.Contexts
         public DbSet<UserThemesModel>? userThemes { get; set; }
         public DbSet<JobRolesModel>? jobRoles { get; set; }
         public DbSet<DepartmentModel>? department { get; set; }
+        public DbSet<ModuleModel>? module { get; set; }
     }
 }

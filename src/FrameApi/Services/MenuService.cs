@@ -81,7 +81,7 @@ namespace FrameSDK.FrameApi.Services
             catch (Exception e)
             {
                 Logger.Error(e);
-                return StatusCodes.Status500InternalServerError;
+                return Microsoft.AspNetCore.Http.StatusCodes.Status500InternalServerError;
             }
 
             return 1;

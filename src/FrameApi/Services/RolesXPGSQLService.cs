@@ -32,7 +32,7 @@ namespace FrameSDK.FrameApi.Services
                 await
                     DBS.ExecuteScalarAsync("select x from public.get_menu(@sno::varchar, @seq::integer, @no::varchar) x",
                         new NpgsqlParameter("seq", NpgsqlTypes.NpgsqlDbType.Integer) { Value = fseq },
-                        new NpgsqlParameter("no", NpgsqlTypes.NpgsqlDbType.Varchar) { Value = rightsName },
+                        new NpgsqlParameter("no", NpgsqlTypes.NpgsqlDbType.Varchar) { Value = (object)rightsName ?? DBNull.Value },
                         new NpgsqlParameter("sno", NpgsqlTypes.NpgsqlDbType.Varchar) { Value = systemNo });
         }
     }

@@ -1,6 +1,5 @@
 using FrameSDK.Services;
 using Npgsql;
-using Npgsql.Logging;
 using System;
 using System.Data;
 using System.Threading.Tasks;

@@ -1,10 +1,7 @@
 using FrameSDK.Extensions;
 using FrameSDK.Models;
 using FrameSDK.Services;
-using FrameSDK.Tools;
-using FrameSDK.Tools.ReflectionUtility;
 using FrameSDK.UserInfo.Models;
-using Dradavo.Helpers;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Linq;

@@ -1,9 +1,7 @@
 using FrameSDK.Extensions;
 using FrameSDK.Models;
 using FrameSDK.Services;
-using FrameSDK.Tools;
 using FrameSDK.UserInfo.Models;
-using Dradavo.Helpers;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using System;
