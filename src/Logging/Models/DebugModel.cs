@@ -40,6 +40,7 @@ namespace FrameSDK.Logging.Models
         /// <summary>
         /// 記錄時間
         /// </summary>
+        [Column(TypeName = "timestamp without time zone")]
         public DateTime time { get; set; }
         /// <summary>
         /// 記錄等級

@@ -132,14 +132,16 @@ namespace FrameSDK.Query.Models
                 cmd.Parameters.Add(item.GetParameter());
             }
             ParameterDirection output = ParameterDirection.InputOutput;
-            NpgsqlParameter param = new NpgsqlParameter("PageNo", NpgsqlTypes.NpgsqlDbType.Integer);
+            // PageNo and PageSize are InputOutput too: InitPagingFromCMD reads back the page that
+            // the procedure settled on.
+            NpgsqlParameter param = new NpgsqlParameter("PageNo", NpgsqlTypes.NpgsqlDbType.Integer) { Direction = output };
             if (PageNo == null)
                 param.Value = DBNull.Value;
             else
                 param.Value = PageNo;
             cmd.Parameters.Add(param);
 
-            param = new NpgsqlParameter("PageSize", NpgsqlTypes.NpgsqlDbType.Integer);
+            param = new NpgsqlParameter("PageSize", NpgsqlTypes.NpgsqlDbType.Integer) { Direction = output };
             if (PageSize == null)
                 param.Value = DBNull.Value;
             else
@@ -161,13 +163,12 @@ namespace FrameSDK.Query.Models
                 param.Value = SortName;
             cmd.Parameters.Add(param);
 
-            // Npgsql gets the enum value for a Varchar parameter; how it is turned to text depends
-            // on Npgsql.
+            // Sent as the enum's name, "asc" or "desc": Npgsql writes no enum to a Varchar.
             param = new NpgsqlParameter("SortOrder", NpgsqlTypes.NpgsqlDbType.Varchar);
             if (SortOrder == null)
                 param.Value = DBNull.Value;
             else
-                param.Value = SortOrder;
+                param.Value = SortOrder.ToString();
             cmd.Parameters.Add(param);
 
         }
