@@ -63,7 +63,7 @@ public class FrameJsonResult : ActionResult, IStatusCodeActionResult
     public FrameJsonResult(int rs, object value)
     {
         this.StatusCode = rs;
-        _value = "{\"data\":{" + JsonSerializer.Serialize(value, value.GetType()) + "}}";
+        _value = "{\"data\":" + JsonSerializer.Serialize(value, value.GetType()) + "}";
     }
 
     /// <summary>
