@@ -1,4 +1,3 @@
-using FrameSDK.Configs;
 using FrameSDK.Logging;
 using FrameSDK.Services;
 
