@@ -92,11 +92,12 @@ public class ControllerJobTests : IClassFixture<ExampleApp>
     public async Task PageEditOfAMissingMenuAnswers500AndLogsTheError()
     {
         var system = TestDb.Unique("S");
+        var before = TestDb.Count("select coalesce(max(autoid), 0) from error");
         var body = $$"""{"autoid":-1,"seq":1,"fseq":0,"menuName":"Gone","sort":1,"systemNo":"{{system}}","rights":[{"rightsName":"add"}]}""";
         var (status, _) = await Post("api/page/edit", body);
         Assert.Equal(HttpStatusCode.InternalServerError, status);
         Assert.Equal(0L, TestDb.Count("""select count(*) from rights where "systemNo" = $1""", system));
-        Assert.Equal(1L, TestDb.Count("""select count(*) from error where controller = 'Page' and action = 'PostEdit' and time > now() - interval '1 minute'"""));
+        Assert.Equal(1L, TestDb.Count("""select count(*) from error where controller = 'Page' and action = 'PostEdit' and autoid > $1""", before));
     }
 
     [Fact]
