@@ -76,8 +76,7 @@ namespace FrameSDK.Services
         /// </summary>
         public virtual object Search(string json)
         {
-            var model = new QueryModel();
-            model.Init<TModel>(json);
+            var model = new QueryModel(json);
             return DataModel().ListWhere(model);
         }
         #endregion

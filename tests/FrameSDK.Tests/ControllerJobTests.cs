@@ -80,11 +80,11 @@ public class ControllerJobTests : IClassFixture<ExampleApp>
     {
         var system = SeedMenus();
         var autoid = TestDb.Scalar("""select autoid from menu where "systemNo" = $1 and "menuName" = 'Home'""", system);
-        var body = $$"""{"autoid":{{autoid}},"seq":1,"fseq":0,"menuName":"Home","link":"/home","sort":2,"systemNo":"{{system}}","rights":[{"rightsName":"add"},{"rightsName":"delete"}]}""";
+        var body = $$"""{"autoid":{{autoid}},"seq":1,"fseq":0,"menuName":"Home","link":"/home","sort":2,"systemNo":"{{system}}","rights":[{"rightsName":"add","rightsNo":"R-ADD","moduleNo":"M1"},{"rightsName":"delete"}]}""";
         var (status, _) = await Post("api/page/edit", body);
         Assert.Equal(HttpStatusCode.OK, status);
-        var rights = TestDb.Scalar("""select string_agg("rightsName", ',' order by "rightsName") from rights where "systemNo" = $1 and "menuName" = 'Home'""", system);
-        Assert.Equal("add,delete", rights);
+        var rights = TestDb.Scalar("""select string_agg(concat_ws('/', "rightsName", "rightsNo", "moduleNo"), ',' order by "rightsName") from rights where "systemNo" = $1 and "menuName" = 'Home'""", system);
+        Assert.Equal("add/R-ADD/M1,delete", rights);
         Assert.Equal("/home", TestDb.Scalar("select link from menu where autoid = $1", autoid));
     }
 
@@ -229,6 +229,21 @@ public class ControllerJobTests : IClassFixture<ExampleApp>
 
         (_, json) = await Get($"api/log/{table}/init");
         Assert.Contains(system, Names(json.GetProperty("systemInfo"), "systemNo"));
+    }
+
+    [Fact]
+    public async Task LogSearchByDateBlockFindsThatDaysRows()
+    {
+        var app = TestDb.Unique("app");
+        TestDb.Scalar("""
+            insert into public.info (system_app, "userNo", time) values
+                ($1, 'u1', '2026-12-01 10:00'), ($1, 'u2', '2026-12-02 11:00'), ($1, 'u3', '2026-12-03 12:00')
+            """, app);
+        var (status, json) = await Post("api/log/info/search",
+            $$"""{"pn":1,"ps":10,"sn":"time","so":1,"i":[{"f":"system_app","m":0,"v":"{{app}}"},{"f":"time","m":9,"v":"2026-12-02"}]}""");
+        Assert.Equal(HttpStatusCode.OK, status);
+        Assert.Equal(1, json.GetProperty("rowCount").GetInt64());
+        Assert.Equal(new[] { "u2" }, Names(json.GetProperty("list"), "userNo"));
     }
     #endregion
 }

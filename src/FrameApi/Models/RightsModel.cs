@@ -15,5 +15,9 @@ namespace FrameSDK.FrameApi.Models
         public string systemNo { get; set; }
         public string menuName { get; set; }
         public string rightsName { get; set; }
+        public string rightsNo { get; set; }
+        public string moduleNo { get; set; }
+        public string moduleName { get; set; }
+        public string remark { get; set; }
     }
 }
