@@ -18,7 +18,7 @@ namespace FrameSDK.FrameApi.Services
             // value uses the PostgreSQL form with explicit casts.
             return FrameConfig.DbType == "MSSQL" ?
                 (string)await DBS.ExecuteScalarAsync("select * from public.get_role(@sno, null, 0) x",
-                    new System.Data.SqlClient.SqlParameter("sno", System.Data.SqlDbType.NVarChar) { Value = systemNo })
+                    new Microsoft.Data.SqlClient.SqlParameter("sno", System.Data.SqlDbType.NVarChar) { Value = systemNo })
             : (string)await DBS.ExecuteScalarAsync("select x from public.get_role(@sno::varchar, null, 0::smallint) x",
                 new NpgsqlParameter("sno", NpgsqlTypes.NpgsqlDbType.Varchar) { Value = systemNo });
         }
