@@ -274,9 +274,14 @@ public class BatchMSDBHelp : IBatchDBHelp, IDisposable
             if (conn.State == ConnectionState.Closed)
             {
                 conn.Open();
-                object result = Command.ExecuteScalar();
-                conn.Close();
-                return result;
+                try
+                {
+                    return Command.ExecuteScalar();
+                }
+                finally
+                {
+                    conn.Close();
+                }
             }
             else
             {
@@ -295,9 +300,14 @@ public class BatchMSDBHelp : IBatchDBHelp, IDisposable
             if (conn.State == ConnectionState.Closed)
             {
                 await conn.OpenAsync();
-                object result = await Command.ExecuteScalarAsync();
-                await conn.CloseAsync();
-                return result;
+                try
+                {
+                    return await Command.ExecuteScalarAsync();
+                }
+                finally
+                {
+                    await conn.CloseAsync();
+                }
             }
             else
             {
@@ -336,17 +346,15 @@ public class BatchMSDBHelp : IBatchDBHelp, IDisposable
     /// <inheritdoc/>
     public int ExecuteNonQuery(string sql)
     {
-        // Unlike the parameterless overload, this does not open the connection. The connection
-        // must already be open, for example through BeginTransaction.
         CommandText = sql;
-        return Command.ExecuteNonQuery();
+        return ExecuteNonQuery();
     }
 
     /// <inheritdoc/>
     public async Task<int> ExecuteNonQueryAsync(string sql)
     {
         CommandText = sql;
-        return await Command.ExecuteNonQueryAsync();
+        return await ExecuteNonQueryAsync();
     }
 
     /// <inheritdoc/>
@@ -358,9 +366,14 @@ public class BatchMSDBHelp : IBatchDBHelp, IDisposable
             if (conn.State == ConnectionState.Closed)
             {
                 conn.Open();
-                int result = Command.ExecuteNonQuery();
-                conn.Close();
-                return result;
+                try
+                {
+                    return Command.ExecuteNonQuery();
+                }
+                finally
+                {
+                    conn.Close();
+                }
             }
             else
             {
@@ -380,9 +393,14 @@ public class BatchMSDBHelp : IBatchDBHelp, IDisposable
             if (conn.State == ConnectionState.Closed)
             {
                 await conn.OpenAsync();
-                int result = await Command.ExecuteNonQueryAsync();
-                await conn.CloseAsync();
-                return result;
+                try
+                {
+                    return await Command.ExecuteNonQueryAsync();
+                }
+                finally
+                {
+                    await conn.CloseAsync();
+                }
             }
             else
             {
@@ -405,15 +423,18 @@ public class BatchMSDBHelp : IBatchDBHelp, IDisposable
             {
                 conn.Open();
 
-                using (var sqlReader = Command.ExecuteReader())
+                try
                 {
-                    while (sqlReader.Read())
+                    using (var sqlReader = Command.ExecuteReader())
                     {
-                        entity = Reader.Invoke(sqlReader);
+                        while (sqlReader.Read())
+                        {
+                            entity = Reader.Invoke(sqlReader);
+                        }
                     }
-
-                    // The connection is closed before the reader is disposed. This only happens on
-                    // the path where this call opened it.
+                }
+                finally
+                {
                     conn.Close();
                 }
             }
@@ -442,13 +463,18 @@ public class BatchMSDBHelp : IBatchDBHelp, IDisposable
             {
                 await conn.OpenAsync();
 
-                using (var sqlReader = await Command.ExecuteReaderAsync())
+                try
                 {
-                    while (await sqlReader.ReadAsync())
+                    using (var sqlReader = await Command.ExecuteReaderAsync())
                     {
-                        entity = Reader.Invoke(sqlReader);
+                        while (await sqlReader.ReadAsync())
+                        {
+                            entity = Reader.Invoke(sqlReader);
+                        }
                     }
-
+                }
+                finally
+                {
                     await conn.CloseAsync();
                 }
             }
@@ -492,14 +518,19 @@ public class BatchMSDBHelp : IBatchDBHelp, IDisposable
             {
                 conn.Open();
 
-                // This reads through the cmd field rather than the Command property.
-                using (var sqlReader = cmd.ExecuteReader())
+                try
                 {
-                    while (sqlReader.Read())
+                    // This reads through the cmd field rather than the Command property.
+                    using (var sqlReader = cmd.ExecuteReader())
                     {
-                        list.Add(Reader.Invoke(sqlReader));
+                        while (sqlReader.Read())
+                        {
+                            list.Add(Reader.Invoke(sqlReader));
+                        }
                     }
-
+                }
+                finally
+                {
                     conn.Close();
                 }
             }
@@ -528,13 +559,18 @@ public class BatchMSDBHelp : IBatchDBHelp, IDisposable
             {
                 await conn.OpenAsync();
 
-                using (var sqlReader = await cmd.ExecuteReaderAsync())
+                try
                 {
-                    while (await sqlReader.ReadAsync())
+                    using (var sqlReader = await cmd.ExecuteReaderAsync())
                     {
-                        list.Add(Reader.Invoke(sqlReader));
+                        while (await sqlReader.ReadAsync())
+                        {
+                            list.Add(Reader.Invoke(sqlReader));
+                        }
                     }
-
+                }
+                finally
+                {
                     await conn.CloseAsync();
                 }
             }
@@ -571,21 +607,23 @@ public class BatchMSDBHelp : IBatchDBHelp, IDisposable
 
     public void Dispose()
     {
-        // The transaction and the commands in others are not disposed here.
         if (cmd != null)
         {
             cmd.Dispose();
         }
 
+        trans?.Dispose();
+        others?.ForEach(other => other.Dispose());
+
         if (conn != null)
         {
-            // The connection is closed and disposed only when it is Open.
+            // The connection is closed only when it is Open, and disposed in any state.
             if (conn.State == ConnectionState.Open)
             {
                 conn.Close();
-
-                conn.Dispose();
             }
+
+            conn.Dispose();
         }
     }
 
@@ -596,14 +634,21 @@ public class BatchMSDBHelp : IBatchDBHelp, IDisposable
             await cmd.DisposeAsync();
         }
 
+        if (trans != null)
+        {
+            await trans.DisposeAsync();
+        }
+
+        others?.ForEach(other => other.Dispose());
+
         if (conn != null)
         {
             if (conn.State == ConnectionState.Open)
             {
                 await conn.CloseAsync();
-
-                await conn.DisposeAsync();
             }
+
+            await conn.DisposeAsync();
         }
     }
     #endregion

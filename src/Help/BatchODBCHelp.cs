@@ -275,9 +275,14 @@ public class BatchODBCHelp : IBatchDBHelp, IDisposable
             if (conn.State == ConnectionState.Closed)
             {
                 conn.Open();
-                object result = Command.ExecuteScalar();
-                conn.Close();
-                return result;
+                try
+                {
+                    return Command.ExecuteScalar();
+                }
+                finally
+                {
+                    conn.Close();
+                }
             }
             else
             {
@@ -296,9 +301,14 @@ public class BatchODBCHelp : IBatchDBHelp, IDisposable
             if (conn.State == ConnectionState.Closed)
             {
                 await conn.OpenAsync();
-                object result = await Command.ExecuteScalarAsync();
-                await conn.CloseAsync();
-                return result;
+                try
+                {
+                    return await Command.ExecuteScalarAsync();
+                }
+                finally
+                {
+                    await conn.CloseAsync();
+                }
             }
             else
             {
@@ -336,16 +346,15 @@ public class BatchODBCHelp : IBatchDBHelp, IDisposable
     /// <inheritdoc/>
     public int ExecuteNonQuery(string sql)
     {
-        // This does not open the connection, which must already be open.
         CommandText = sql;
-        return Command.ExecuteNonQuery();
+        return ExecuteNonQuery();
     }
 
     /// <inheritdoc/>
     public async Task<int> ExecuteNonQueryAsync(string sql)
     {
         CommandText = sql;
-        return await Command.ExecuteNonQueryAsync();
+        return await ExecuteNonQueryAsync();
     }
 
     /// <inheritdoc/>
@@ -359,9 +368,14 @@ public class BatchODBCHelp : IBatchDBHelp, IDisposable
             if (conn.State == ConnectionState.Closed)
             {
                 conn.Open();
-                int result = Command.ExecuteNonQuery();
-                conn.Close();
-                return result;
+                try
+                {
+                    return Command.ExecuteNonQuery();
+                }
+                finally
+                {
+                    conn.Close();
+                }
             }
             else
             {
@@ -381,9 +395,14 @@ public class BatchODBCHelp : IBatchDBHelp, IDisposable
             if (conn.State == ConnectionState.Closed)
             {
                 await conn.OpenAsync();
-                int result = await Command.ExecuteNonQueryAsync();
-                await conn.CloseAsync();
-                return result;
+                try
+                {
+                    return await Command.ExecuteNonQueryAsync();
+                }
+                finally
+                {
+                    await conn.CloseAsync();
+                }
             }
             else
             {
@@ -406,15 +425,18 @@ public class BatchODBCHelp : IBatchDBHelp, IDisposable
             {
                 conn.Open();
 
-                using (var sqlReader = Command.ExecuteReader())
+                try
                 {
-                    while (sqlReader.Read())
+                    using (var sqlReader = Command.ExecuteReader())
                     {
-                        entity = Reader.Invoke(sqlReader);
+                        while (sqlReader.Read())
+                        {
+                            entity = Reader.Invoke(sqlReader);
+                        }
                     }
-
-                    // The connection is closed inside the using block, and only on the path where
-                    // this call opened it.
+                }
+                finally
+                {
                     conn.Close();
                 }
             }
@@ -443,13 +465,18 @@ public class BatchODBCHelp : IBatchDBHelp, IDisposable
             {
                 await conn.OpenAsync();
 
-                using (var sqlReader = await Command.ExecuteReaderAsync())
+                try
                 {
-                    while (await sqlReader.ReadAsync())
+                    using (var sqlReader = await Command.ExecuteReaderAsync())
                     {
-                        entity = Reader.Invoke(sqlReader);
+                        while (await sqlReader.ReadAsync())
+                        {
+                            entity = Reader.Invoke(sqlReader);
+                        }
                     }
-
+                }
+                finally
+                {
                     await conn.CloseAsync();
                 }
             }
@@ -493,14 +520,19 @@ public class BatchODBCHelp : IBatchDBHelp, IDisposable
             {
                 conn.Open();
 
-                // This reads through the cmd field rather than the Command property.
-                using (var sqlReader = cmd.ExecuteReader())
+                try
                 {
-                    while (sqlReader.Read())
+                    // This reads through the cmd field rather than the Command property.
+                    using (var sqlReader = cmd.ExecuteReader())
                     {
-                        list.Add(Reader.Invoke(sqlReader));
+                        while (sqlReader.Read())
+                        {
+                            list.Add(Reader.Invoke(sqlReader));
+                        }
                     }
-
+                }
+                finally
+                {
                     conn.Close();
                 }
             }
@@ -529,13 +561,18 @@ public class BatchODBCHelp : IBatchDBHelp, IDisposable
             {
                 await conn.OpenAsync();
 
-                using (var sqlReader = await cmd.ExecuteReaderAsync())
+                try
                 {
-                    while (await sqlReader.ReadAsync())
+                    using (var sqlReader = await cmd.ExecuteReaderAsync())
                     {
-                        list.Add(Reader.Invoke(sqlReader));
+                        while (await sqlReader.ReadAsync())
+                        {
+                            list.Add(Reader.Invoke(sqlReader));
+                        }
                     }
-
+                }
+                finally
+                {
                     await conn.CloseAsync();
                 }
             }
@@ -572,21 +609,23 @@ public class BatchODBCHelp : IBatchDBHelp, IDisposable
 
     public void Dispose()
     {
-        // The transaction and the commands in others are not disposed here.
         if (cmd != null)
         {
             cmd.Dispose();
         }
 
+        trans?.Dispose();
+        others?.ForEach(other => other.Dispose());
+
         if (conn != null)
         {
-            // The connection is closed and disposed only while it is Open.
+            // The connection is closed only while it is Open, and disposed in any state.
             if (conn.State == ConnectionState.Open)
             {
                 conn.Close();
-
-                conn.Dispose();
             }
+
+            conn.Dispose();
         }
     }
 
@@ -597,14 +636,21 @@ public class BatchODBCHelp : IBatchDBHelp, IDisposable
             await cmd.DisposeAsync();
         }
 
+        if (trans != null)
+        {
+            await trans.DisposeAsync();
+        }
+
+        others?.ForEach(other => other.Dispose());
+
         if (conn != null)
         {
             if (conn.State == ConnectionState.Open)
             {
                 await conn.CloseAsync();
-
-                await conn.DisposeAsync();
             }
+
+            await conn.DisposeAsync();
         }
     }
     #endregion

@@ -266,9 +266,14 @@ namespace FrameSDK.Help
                 if (conn.State == System.Data.ConnectionState.Closed)
                 {
                     conn.Open();
-                    object rs = Command.ExecuteScalar();
-                    conn.Close();
-                    return rs;
+                    try
+                    {
+                        return Command.ExecuteScalar();
+                    }
+                    finally
+                    {
+                        conn.Close();
+                    }
                 }
                 else
                 {
@@ -289,9 +294,14 @@ namespace FrameSDK.Help
                 if (conn.State == System.Data.ConnectionState.Closed)
                 {
                     await conn.OpenAsync();
-                    object rs = await Command.ExecuteScalarAsync();
-                    await conn.CloseAsync();
-                    return rs;
+                    try
+                    {
+                        return await Command.ExecuteScalarAsync();
+                    }
+                    finally
+                    {
+                        await conn.CloseAsync();
+                    }
                 }
                 else
                 {
@@ -332,7 +342,7 @@ namespace FrameSDK.Help
         public int ExecuteNonQuery(string sql)
         {
             this.CommandText = sql;
-            return this.Command.ExecuteNonQuery();
+            return ExecuteNonQuery();
         }
         /// <summary>
         /// 执行SQL
@@ -342,7 +352,7 @@ namespace FrameSDK.Help
         public async Task<int> ExecuteNonQueryAsync(string sql)
         {
             this.CommandText = sql;
-            return await this.Command.ExecuteNonQueryAsync();
+            return await ExecuteNonQueryAsync();
         }
 
         /// <summary>
@@ -356,9 +366,14 @@ namespace FrameSDK.Help
                 if (conn.State == System.Data.ConnectionState.Closed)
                 {
                     conn.Open();
-                    int rs = Command.ExecuteNonQuery();
-                    conn.Close();
-                    return rs;
+                    try
+                    {
+                        return Command.ExecuteNonQuery();
+                    }
+                    finally
+                    {
+                        conn.Close();
+                    }
                 }
                 else
                 {
@@ -378,9 +393,14 @@ namespace FrameSDK.Help
                 if (conn.State == System.Data.ConnectionState.Closed)
                 {
                     await conn.OpenAsync();
-                    int rs = await Command.ExecuteNonQueryAsync();
-                    await conn.CloseAsync();
-                    return rs;
+                    try
+                    {
+                        return await Command.ExecuteNonQueryAsync();
+                    }
+                    finally
+                    {
+                        await conn.CloseAsync();
+                    }
                 }
                 else
                 {
@@ -405,12 +425,18 @@ namespace FrameSDK.Help
                 if (conn.State == System.Data.ConnectionState.Closed)
                 {
                     conn.Open();
-                    using (DbDataReader sr = this.Command.ExecuteReader(CommandBehavior.Default))
+                    try
                     {
-                        while (sr.Read())
+                        using (DbDataReader sr = this.Command.ExecuteReader(CommandBehavior.Default))
                         {
-                            entity = Reader.Invoke(sr); //進一步解耦合
+                            while (sr.Read())
+                            {
+                                entity = Reader.Invoke(sr); //進一步解耦合
+                            }
                         }
+                    }
+                    finally
+                    {
                         conn.Close();
                     }
                 }
@@ -442,12 +468,18 @@ namespace FrameSDK.Help
                 if (conn.State == System.Data.ConnectionState.Closed)
                 {
                     await conn.OpenAsync();
-                    using (DbDataReader sr = await this.Command.ExecuteReaderAsync())
+                    try
                     {
-                        while (await sr.ReadAsync())
+                        using (DbDataReader sr = await this.Command.ExecuteReaderAsync())
                         {
-                            entity = Reader.Invoke(sr); //進一步解耦合
+                            while (await sr.ReadAsync())
+                            {
+                                entity = Reader.Invoke(sr); //進一步解耦合
+                            }
                         }
+                    }
+                    finally
+                    {
                         await conn.CloseAsync();
                     }
                 }
@@ -505,12 +537,18 @@ namespace FrameSDK.Help
                 if (conn.State == System.Data.ConnectionState.Closed)
                 {
                     conn.Open();
-                    using (DbDataReader sr = cmd.ExecuteReader(CommandBehavior.Default))
+                    try
                     {
-                        while (sr.Read())
+                        using (DbDataReader sr = cmd.ExecuteReader(CommandBehavior.Default))
                         {
-                            entityList.Add(Reader.Invoke(sr)); //進一步解耦合
+                            while (sr.Read())
+                            {
+                                entityList.Add(Reader.Invoke(sr)); //進一步解耦合
+                            }
                         }
+                    }
+                    finally
+                    {
                         conn.Close();
                     }
                 }
@@ -542,12 +580,18 @@ namespace FrameSDK.Help
                 if (conn.State == System.Data.ConnectionState.Closed)
                 {
                     await conn.OpenAsync();
-                    using (DbDataReader sr = await cmd.ExecuteReaderAsync())
+                    try
                     {
-                        while (await sr.ReadAsync())
+                        using (DbDataReader sr = await cmd.ExecuteReaderAsync())
                         {
-                            list.Add(Reader.Invoke(sr)); //進一步解耦合
+                            while (await sr.ReadAsync())
+                            {
+                                list.Add(Reader.Invoke(sr)); //進一步解耦合
+                            }
                         }
+                    }
+                    finally
+                    {
                         await conn.CloseAsync();
                     }
                 }
@@ -600,11 +644,13 @@ namespace FrameSDK.Help
         {
             if (cmd != null)
                 cmd.Dispose();
+            trans?.Dispose();
+            others?.ForEach(other => other.Dispose());
             if (conn != null && conn.State == System.Data.ConnectionState.Open)
             {
                 conn.Close();
-                conn.Dispose();
             }
+            conn?.Dispose();
         }
 
         /// <summary>
@@ -615,11 +661,15 @@ namespace FrameSDK.Help
         {
             if (cmd != null)
                 await cmd.DisposeAsync();
+            if (trans != null)
+                await trans.DisposeAsync();
+            others?.ForEach(other => other.Dispose());
             if (conn != null && conn.State == System.Data.ConnectionState.Open)
             {
                 await conn.CloseAsync();
-                await conn.DisposeAsync();
             }
+            if (conn != null)
+                await conn.DisposeAsync();
         }
         #endregion
 

@@ -10,12 +10,13 @@ namespace FrameSDK.Help
 
         public static string DesEncrypt(string normalTxt)
         {
-            DESCryptoServiceProvider descsp = new DESCryptoServiceProvider();
+            using DESCryptoServiceProvider descsp = new DESCryptoServiceProvider();
             int intKeySize = descsp.KeySize;
 
-            MemoryStream mStream = new MemoryStream();
-            CryptoStream cStream = new CryptoStream(mStream, descsp.CreateEncryptor(_KEY, _IV), CryptoStreamMode.Write);
-            StreamWriter sWriter = new StreamWriter(cStream);
+            using MemoryStream mStream = new MemoryStream();
+            using ICryptoTransform encryptor = descsp.CreateEncryptor(_KEY, _IV);
+            using CryptoStream cStream = new CryptoStream(mStream, encryptor, CryptoStreamMode.Write);
+            using StreamWriter sWriter = new StreamWriter(cStream);
             sWriter.Write(normalTxt);
             sWriter.Flush();
             cStream.FlushFinalBlock();
@@ -29,7 +30,7 @@ namespace FrameSDK.Help
             try
             {
                 securityTxt = securityTxt.Replace("_%_", "/");
-                securityTxt = securityTxt.Replace("-%-", "#");
+                securityTxt = securityTxt.Replace("-%-", "+");
                 byteArray = Convert.FromBase64String(securityTxt);
             }
             catch
@@ -37,10 +38,11 @@ namespace FrameSDK.Help
                 return null;
             }
 
-            DESCryptoServiceProvider descsp = new DESCryptoServiceProvider();
-            MemoryStream mStream = new MemoryStream(byteArray);
-            CryptoStream cStream = new CryptoStream(mStream, descsp.CreateDecryptor(_KEY, _IV), CryptoStreamMode.Read);
-            StreamReader sReader = new StreamReader(cStream);
+            using DESCryptoServiceProvider descsp = new DESCryptoServiceProvider();
+            using MemoryStream mStream = new MemoryStream(byteArray);
+            using ICryptoTransform decryptor = descsp.CreateDecryptor(_KEY, _IV);
+            using CryptoStream cStream = new CryptoStream(mStream, decryptor, CryptoStreamMode.Read);
+            using StreamReader sReader = new StreamReader(cStream);
             return sReader.ReadToEnd();
         }
     }

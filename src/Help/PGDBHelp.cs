@@ -684,21 +684,26 @@ namespace FrameSDK.Help
                 autoOpen = true;
             }
 
-            // 使用数据读取器逐行读取数据
-            using (DbDataReader sr = await cmd.ExecuteReaderAsync())
+            try
             {
-                // 逐行异步读取数据
-                while (await sr.ReadAsync())
+                // 使用数据读取器逐行读取数据
+                using (DbDataReader sr = await cmd.ExecuteReaderAsync())
                 {
-                    // 使用传入的读取函数处理当前行数据
-                    Reader(sr);
+                    // 逐行异步读取数据
+                    while (await sr.ReadAsync())
+                    {
+                        // 使用传入的读取函数处理当前行数据
+                        Reader(sr);
+                    }
                 }
-
+            }
+            finally
+            {
                 // 如果是自动打开的连接，则关闭连接
                 if (autoOpen)
                 {
-                    // The connection is closed before the reader is disposed. This step runs only
-                    // when every row was read without an exception.
+                    // The connection is closed after the reader is disposed, also when the query
+                    // or Reader throws.
                     await cmd.Connection.CloseAsync();
                 }
             }
@@ -837,24 +842,27 @@ namespace FrameSDK.Help
             // With no rows the result stays default(T): null for reference types, zero or false
             // for value types.
             T entity = default(T);
-            // The reader is disposed when the block ends, even if Reader throws.
-            using (DbDataReader sr = await cmd.ExecuteReaderAsync())
+            try
             {
-                // Every row is read, not just the first.
-                while (await sr.ReadAsync())
+                // The reader is disposed when the block ends, even if Reader throws.
+                using (DbDataReader sr = await cmd.ExecuteReaderAsync())
                 {
-                    // Each row overwrites the previous result, so only the last row's value is
-                    // returned. For example, with 3 rows Reader runs 3 times and the third result
-                    // wins.
-                    entity = Reader(sr);
+                    // Every row is read, not just the first.
+                    while (await sr.ReadAsync())
+                    {
+                        // Each row overwrites the previous result, so only the last row's value is
+                        // returned. For example, with 3 rows Reader runs 3 times and the third result
+                        // wins.
+                        entity = Reader(sr);
+                    }
                 }
-
-                // This check runs only after the loop has finished. If Reader throws, this step is
-                // skipped.
+            }
+            finally
+            {
+                // This check runs also when the query or Reader throws.
                 if (autoOpen)
                 {
-                    // The connection is closed inside the reader's block, before the reader itself
-                    // is disposed.
+                    // The connection is closed after the reader is disposed.
                     await cmd.Connection.CloseAsync();
                 }
             }
@@ -1257,23 +1265,26 @@ namespace FrameSDK.Help
                 autoOpen = true;
             }
 
-            // The reader is disposed when the block ends, even if Reader throws.
-            using (DbDataReader sr = await cmd.ExecuteReaderAsync())
+            try
             {
-                // Every row of the result is read.
-                while (await sr.ReadAsync())
+                // The reader is disposed when the block ends, even if Reader throws.
+                using (DbDataReader sr = await cmd.ExecuteReaderAsync())
                 {
-                    // Each row adds one element, so the list holds the rows in the order the
-                    // server returned them. Null results from Reader are kept.
-                    list.Add(Reader(sr));
+                    // Every row of the result is read.
+                    while (await sr.ReadAsync())
+                    {
+                        // Each row adds one element, so the list holds the rows in the order the
+                        // server returned them. Null results from Reader are kept.
+                        list.Add(Reader(sr));
+                    }
                 }
-
-                // This check runs only after all rows were read. If Reader throws, this step is
-                // skipped.
+            }
+            finally
+            {
+                // This check runs also when the query or Reader throws.
                 if (autoOpen)
                 {
-                    // The connection is closed inside the reader's block, before the reader itself
-                    // is disposed.
+                    // The connection is closed after the reader is disposed.
                     await cmd.Connection.CloseAsync();
                 }
             }

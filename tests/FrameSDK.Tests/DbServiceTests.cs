@@ -1,3 +1,4 @@
+using System.Data;
 using System.Data.Common;
 using System.Data.Odbc;
 using FrameSDK.Help;
@@ -164,6 +165,34 @@ public class DbServiceTests : IDisposable
         }
         Assert.Equal(commit ? 2L : 0L, TestDb.Count("select count(*) from public.t_items where name = $1", name));
     }
+
+    [Fact]
+    public async Task PgBatchSqlTextOpensAndClosesItsOwnConnection()
+    {
+        var name = TestDb.Unique("n");
+        using (IBatchDBHelp batch = _db.GetBatchDB())
+        {
+            Assert.Equal(1, batch.ExecuteNonQuery($"insert into public.t_items(name, qty) values ('{name}', 1)"));
+            Assert.Equal(1, await batch.ExecuteNonQueryAsync($"insert into public.t_items(name, qty) values ('{name}', 2)"));
+            Assert.Equal(ConnectionState.Closed, batch.GetCommand().Connection!.State);
+        }
+        Assert.Equal(2L, TestDb.Count("select count(*) from public.t_items where name = $1", name));
+    }
+
+    [Fact]
+    public async Task PgReadersOnACommandCloseTheConnectionTheyOpenedWhenTheyFail()
+    {
+        using var conn = new NpgsqlConnection(TestDb.ConnectionString);
+        using var cmd = new NpgsqlCommand("select 1", conn);
+        Func<DbDataReader, int> fail = _ => throw new InvalidOperationException("row");
+        await Assert.ThrowsAsync<InvalidOperationException>(() => _db.ExecuteReaderAsync(r => { fail(r); }, cmd));
+        Assert.Equal(ConnectionState.Closed, conn.State);
+        await Assert.ThrowsAsync<InvalidOperationException>(() => _db.ExecuteReaderAsync(fail, cmd));
+        Assert.Equal(ConnectionState.Closed, conn.State);
+        cmd.CommandText = "select * from public.no_such_table";
+        await Assert.ThrowsAsync<PostgresException>(() => _db.ExecuteReaderListAsync(r => r.GetInt32(0), cmd));
+        Assert.Equal(ConnectionState.Closed, conn.State);
+    }
     #endregion
 
     [Fact]
@@ -208,6 +237,11 @@ public class DbServiceTests : IDisposable
             batch.Commit();
         }
         Assert.Equal(60L, TestDb.Count("select sum(qty) from public.t_items where name = $1", name));
+        using (var batch = odbc.GetBatchDB())
+        {
+            Assert.Equal(1, batch.ExecuteNonQuery($"update public.t_items set qty = 7 where name = '{name}' and qty = 30"));
+        }
+        Assert.Equal(37L, TestDb.Count("select sum(qty) from public.t_items where name = $1", name));
     }
     #endregion
 }

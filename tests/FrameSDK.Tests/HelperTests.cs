@@ -183,6 +183,8 @@ public class HelperTests
             Assert.NotEqual(text, cipher);
             Assert.Equal(text, DESHelper.DesDecrypt(cipher));
             Assert.Equal(text, DESHelper.DesDecrypt(cipher.Replace("/", "_%_")));
+            var plus = Enumerable.Range(0, 200).Select(i => "text " + i).First(t => DESHelper.DesEncrypt(t).Contains('+'));
+            Assert.Equal(plus, DESHelper.DesDecrypt(DESHelper.DesEncrypt(plus).Replace("+", "-%-")));
             Assert.Null(DESHelper.DesDecrypt(cipher + "-%-"));
             Assert.Null(DESHelper.DesDecrypt("not base64!"));
         }
