@@ -146,12 +146,13 @@ public static class ControllerExtensions
         }
 
         string bodyText = string.Empty;
-        // As in the async version, disposing the reader also disposes Request.Body.
+        // As in the async version, disposing the reader also disposes Request.Body. The body is read
+        // asynchronously and waited for, since servers refuse synchronous reads by default.
         using (var reader = new StreamReader(controller.Request.Body))
         {
             try
             {
-                bodyText = reader.ReadToEnd();
+                bodyText = reader.ReadToEndAsync().GetAwaiter().GetResult();
             }
             catch (Exception ex)
             {

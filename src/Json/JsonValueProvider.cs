@@ -21,27 +21,31 @@ namespace FrameSDK.Json
 
         public JsonValueProvider(string json)
         {
-            // Throws JsonException on invalid JSON; the document is never disposed.
+            // Throws JsonException on invalid JSON. The root is cloned, so the document's pooled
+            // buffers go back at once.
             _document = JsonDocument.Parse(json);
-            _root = _document.RootElement;
+            _root = _document.RootElement.Clone();
+            _document.Dispose();
         }
 
         public bool ContainsPrefix(string prefix)
         {
-            return _root.TryGetProperty(prefix, out _);
+            return _root.ValueKind == JsonValueKind.Object && _root.TryGetProperty(prefix, out _);
         }
 
         public ValueProviderResult GetValue(string key)
         {
-            // Objects and null yield no value; arrays and numbers are passed as raw JSON text.
-            if (!_root.TryGetProperty(key, out var element) || (element.ValueKind == JsonValueKind.Object) || (element.ValueKind == JsonValueKind.Null))
+            // A root that is no object, objects and null yield no value; arrays and numbers are
+            // passed as raw JSON text.
+            if (_root.ValueKind != JsonValueKind.Object || !_root.TryGetProperty(key, out var element) || (element.ValueKind == JsonValueKind.Object) || (element.ValueKind == JsonValueKind.Null))
             {
                 return ValueProviderResult.None;
             }
 
             string outv = element.ValueKind == JsonValueKind.String ? element.GetString() : element.GetRawText();
-            // Values are parsed with the current culture, so decimal separators depend on it.
-            return new ValueProviderResult(new StringValues(outv), CultureInfo.CurrentCulture);
+            // JSON numbers are written without regard to culture, so values are parsed with the
+            // invariant culture.
+            return new ValueProviderResult(new StringValues(outv), CultureInfo.InvariantCulture);
         }
     }
 

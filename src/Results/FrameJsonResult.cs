@@ -37,7 +37,7 @@ public class FrameJsonResult : ActionResult, IStatusCodeActionResult
     public FrameJsonResult(Exception ex)
     {
         this.StatusCode = 500;
-        _value = "{\"msg\":\"" + ex.Message + "\"}";
+        _value = "{\"msg\":" + JsonSerializer.Serialize(ex.Message) + "}";
     }
 
     /// <summary>
@@ -90,7 +90,7 @@ public class FrameJsonResult : ActionResult, IStatusCodeActionResult
     public FrameJsonResult(int code,string key, string value)
     {
         this.StatusCode = code;
-        var json = "{\"" + key + "\":\"" + value + "\"}";
+        var json = "{\"" + key + "\":" + JsonSerializer.Serialize(value) + "}";
         _value = json;
     }
 

@@ -1,3 +1,5 @@
+using System.ComponentModel;
+using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
@@ -208,11 +210,32 @@ public class HelperTests
     #region Requests
     private record Item(string name, int qty);
 
+    /// <summary>
+    /// A request body that refuses synchronous reads, as ASP.NET Core's servers do by default.
+    /// </summary>
+    private class AsyncOnlyBody(string text) : MemoryStream(Encoding.UTF8.GetBytes(text))
+    {
+        public override int Read(byte[] buffer, int offset, int count) => throw new InvalidOperationException("Synchronous operations are disallowed.");
+
+        public override int Read(Span<byte> buffer) => throw new InvalidOperationException("Synchronous operations are disallowed.");
+
+        public override ValueTask<int> ReadAsync(Memory<byte> buffer, CancellationToken cancellationToken = default)
+        {
+            var bytes = new byte[buffer.Length];
+            int read = base.Read(bytes, 0, bytes.Length);
+            bytes.AsSpan(0, read).CopyTo(buffer.Span);
+            return new(read);
+        }
+    }
+
     [Fact]
     public async Task JsonBodyIsReadOnlyFromJsonRequests()
     {
         Assert.Equal("{\"name\":\"a\"}", await Controller("{\"name\":\"a\"}").GetJsonDataAsync());
         Assert.Equal("{\"name\":\"a\"}", Controller("{\"name\":\"a\"}", "application/json; charset=utf-8").GetJsonData());
+        var served = Controller();
+        served.Request.Body = new AsyncOnlyBody("{\"name\":\"b\"}");
+        Assert.Equal("{\"name\":\"b\"}", served.GetJsonData());
         Assert.Null(await Controller("{\"name\":\"a\"}", "text/plain").GetJsonDataAsync());
         Assert.Null(await Controller("{\"name\":\"a\"}", null).GetJsonDataAsync());
         Assert.Null(await Controller("").GetJsonDataAsync());
@@ -234,6 +257,18 @@ public class HelperTests
         Assert.Equal(ValueProviderResult.None, provider.GetValue("sub"));
         Assert.Equal(ValueProviderResult.None, provider.GetValue("none"));
         Assert.Equal(ValueProviderResult.None, provider.GetValue("other"));
+
+        var culture = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            var price = JsonValueProviderFactory.GetValueProvider("""{"price":1.5}""").GetValue("price");
+            Assert.Equal(1.5m, TypeDescriptor.GetConverter(typeof(decimal)).ConvertFrom(null, price.Culture, price.FirstValue!));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]
@@ -267,11 +302,13 @@ public class HelperTests
         { new FrameJsonResult("[1]"), 200, "[1]" },
         { new FrameJsonResult(new { a = 1 }), 200, """{"a":1}""" },
         { new FrameJsonResult(new InvalidOperationException("bad")), 500, """{"msg":"bad"}""" },
+        { new FrameJsonResult(new InvalidOperationException("relation \"x\" in C:\\a\nfails")), 500, """{"msg":"relation \u0022x\u0022 in C:\\a\nfails"}""" },
         { new FrameJsonResult(472, "\"a\":1"), 472, """{"data":{"a":1}}""" },
         { new FrameJsonResult(571, (object)new { a = 1 }), 571, """{"data":{"a":1}}""" },
         { new FrameJsonResult("k", (object)new[] { 1 }), 200, """{"k":[1]}""" },
         { new FrameJsonResult("k", "[1]"), 200, """{"k":[1]}""" },
         { new FrameJsonResult(471, "k", "v"), 471, """{"k":"v"}""" },
+        { new FrameJsonResult(471, "k", "say \"no\""), 471, """{"k":"say \u0022no\u0022"}""" },
         { new FrameJsonResult(471, "k", (object)2), 471, """{"k":2}""" },
         { new FrameResult(), 200, "" },
         { new FrameResult(461, "no"), 461, "no" },

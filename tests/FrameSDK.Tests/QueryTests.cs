@@ -126,12 +126,13 @@ public class QueryTests : IDisposable
         public int seconds { get; set; }
         public long longSeconds { get; set; }
         public int? maybe { get; set; }
+        public long? maybeSeconds { get; set; }
         public DateTime at { get; set; }
     }
 
     private static readonly Stamped[] Stamps =
     {
-        new() { name = "b", seconds = (int)UnixTime.FromDateTime(new DateTime(2024, 3, 5, 10, 0, 0)), longSeconds = UnixTime.FromDateTime(new DateTime(2024, 3, 5, 10, 0, 0)), maybe = 2, at = new DateTime(2024, 3, 5) },
+        new() { name = "b", seconds = (int)UnixTime.FromDateTime(new DateTime(2024, 3, 5, 10, 0, 0)), longSeconds = UnixTime.FromDateTime(new DateTime(2024, 3, 5, 10, 0, 0)), maybe = 2, maybeSeconds = UnixTime.FromDateTime(new DateTime(2024, 3, 5, 10, 0, 0)), at = new DateTime(2024, 3, 5) },
         new() { name = "a", seconds = (int)UnixTime.FromDateTime(new DateTime(2024, 3, 6, 10, 0, 0)), longSeconds = UnixTime.FromDateTime(new DateTime(2024, 3, 6, 10, 0, 0)), maybe = null, at = new DateTime(2024, 3, 7) },
         new() { name = "c", seconds = (int)UnixTime.FromDateTime(new DateTime(2024, 3, 4, 10, 0, 0)), longSeconds = UnixTime.FromDateTime(new DateTime(2024, 3, 4, 10, 0, 0)), maybe = 1, at = new DateTime(2024, 3, 6) },
     };
@@ -139,6 +140,7 @@ public class QueryTests : IDisposable
     [Theory]
     [InlineData("seconds")]
     [InlineData("longSeconds")]
+    [InlineData("maybeSeconds")]
     public void DatesAsTextFilterUnixTimeColumns(string field)
     {
         var items = new List<ConditionItem>
@@ -148,6 +150,13 @@ public class QueryTests : IDisposable
         };
         var found = new QueryableSearcher<Stamped>(Stamps.AsQueryable(), items).Search().Select(s => s.name);
         Assert.Equal(new[] { "b" }, found);
+    }
+
+    [Fact]
+    public void DashedTextThatIsNoDateFiltersANullableNumberAsANumber()
+    {
+        var items = new List<ConditionItem> { new("maybe", QueryMethod.GreaterThan, "-1") };
+        Assert.Equal(new[] { "b", "c" }, new QueryableSearcher<Stamped>(Stamps.AsQueryable(), items).Search().Select(s => s.name));
     }
 
     [Fact]
@@ -277,6 +286,11 @@ public class QueryTests : IDisposable
         model.InitParamForProcedure(cmd);
         cmd.ExecuteNonQuery();
         model.InitPagingFromCMD(cmd);
+        Assert.Equal((2L, 3L, 4L), (model.PageNo!.Value, model.PageSize!.Value, model.RowCount));
+
+        using var unrun = new NpgsqlCommand("public.p_info_page", conn) { CommandType = CommandType.StoredProcedure };
+        model.InitParamForProcedure(unrun);
+        model.InitPagingFromCMD(unrun);
         Assert.Equal((2L, 3L, 4L), (model.PageNo!.Value, model.PageSize!.Value, model.RowCount));
     }
     #endregion

@@ -173,13 +173,14 @@ namespace FrameSDK.Query.Models
 
         }
         /// <summary>
-        /// Reads back values the procedure set; a DBNull here makes the int cast throw.
+        /// Reads back values the procedure set, or those InitParamForProcedure put there; a DBNull
+        /// here makes the conversion throw.
         /// </summary>
         public void InitPagingFromCMD(DbCommand cmd)
         {
-            PageNo = (int)cmd.Parameters["PageNo"].Value;
-            PageSize = (int)cmd.Parameters["PageSize"].Value;
-            RowCount = (int)cmd.Parameters["RowCount"].Value;
+            PageNo = Convert.ToInt64(cmd.Parameters["PageNo"].Value);
+            PageSize = Convert.ToInt64(cmd.Parameters["PageSize"].Value);
+            RowCount = Convert.ToInt64(cmd.Parameters["RowCount"].Value);
         }
 
         /// <summary>

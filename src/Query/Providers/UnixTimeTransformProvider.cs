@@ -49,6 +49,7 @@ public class UnixTimeTransformProvider : ITransformProvider
 
     public IEnumerable<ConditionItem> Transform(ConditionItem item, Type type)
     {
+        type = TypeUtil.GetUnNullableType(type);
         DateTime time;
         var success = DateTime.TryParse(item.Value.ToString(), out time);
         if (success)
@@ -65,8 +66,7 @@ public class UnixTimeTransformProvider : ITransformProvider
                 }
             }
             object value = null;
-            // This compares the type as given, not its unwrapped form, so int? and long? fields
-            // reach the final branch and get a DateTime.
+            // type is unwrapped above, so int? and long? fields get a timestamp like int and long.
             if (type == typeof(DateTime))
             {
                 value = time;
