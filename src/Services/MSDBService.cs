@@ -34,7 +34,7 @@ namespace FrameSDK.Services
 
         public IBatchDBHelp GetBatchDB()
         {
-            return new BatchMSDBHelp();
+            return new BatchMSDBHelp(_connStr);
         }
 
         public IBatchDBHelp GetBatchDB(string connectionString)

@@ -57,8 +57,8 @@ namespace FrameSDK.Services
         }
 
         /// <summary>
-        /// Built once and reused by every CheckPermission call; only the connection and the last
-        /// three parameter values change between calls.
+        /// Built once; every CheckPermission call runs a clone of it, with its own connection and
+        /// values for the last three parameters.
         /// </summary>
         SqlCommand _checkCMD = null;
         public SqlCommand CheckCmd
@@ -84,7 +84,7 @@ namespace FrameSDK.Services
         /// </summary>
         public int CheckPermission(string userNo, string controllerName, string actionName)
         {
-            SqlCommand cmd = CheckCmd;
+            using SqlCommand cmd = CheckCmd.Clone();
             // Parameters are set by position, so this order must match the order they were added
             // in CheckCmd.
             cmd.Parameters[1].Value = userNo;
@@ -92,8 +92,7 @@ namespace FrameSDK.Services
             cmd.Parameters[3].Value = actionName;
             using (SqlConnection conn = new SqlConnection(_conn))
             {
-                // The shared command is pointed at this call's connection, which makes overlapping
-                // calls on one instance share mutable state.
+                // The clone is this call's own, so overlapping calls on one instance share nothing.
                 cmd.Connection = conn;
                 conn.Open();
                 int ret = 0;
@@ -198,11 +197,11 @@ namespace FrameSDK.Services
         {
             string sql =
                 @"select [dbo].[get_user_login](@sno, @uno)";
-            // A NULL result makes this cast throw, because DBNull cannot be cast to string.
-            return (string)await MSDBHelp.ExecuteScalarAsync(_conn, sql,
+            // A NULL result gives null, as DBNull is no string.
+            return await MSDBHelp.ExecuteScalarAsync(_conn, sql,
                 new SqlParameter("@sno", SqlDbType.VarChar) { Value = _appNo },
                 new SqlParameter("@uno", SqlDbType.VarChar) { Value = uno }
-                );
+                ) as string;
         }
 
         public async Task<int> UpdateThemesAsync(string themes, string userNo)

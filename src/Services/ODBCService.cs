@@ -32,7 +32,7 @@ namespace FrameSDK.Services
         // ----------------------------------------------------------------
         // Batch DB
         // ----------------------------------------------------------------
-        public IBatchDBHelp GetBatchDB() => new BatchODBCHelp();
+        public IBatchDBHelp GetBatchDB() => new BatchODBCHelp(_connStr);
         public IBatchDBHelp GetBatchDB(string connectionString) => new BatchODBCHelp(connectionString);
 
         // ----------------------------------------------------------------
@@ -189,7 +189,7 @@ namespace FrameSDK.Services
         {
             // The routine name is built from serviceName: doubling ']' keeps the name inside its
             // brackets, so "a]b" becomes [i_a]]b]. A null serviceName yields the name "i_".
-            string sql = $"select dbo.[i_{serviceName?.Replace("]", "]]")}](@user_no)";
+            string sql = $"select dbo.[i_{serviceName?.Replace("]", "]]")}](?)";
             object ret = await ExecuteScalarAsync(sql,
                 new OdbcParameter("@user_no", OdbcType.NVarChar) { Value = userNo });
             // A database NULL comes back as a null string; only the user number is bound as a
@@ -203,7 +203,7 @@ namespace FrameSDK.Services
         /// </summary>
         public async Task<string> GetRightsAsync(string AppNo, string UserNo, string ServiceName)
         {
-            string sql = "select dbo.get_user_page_rights(@app_no, @user_no, @menu_name)";
+            string sql = "select dbo.get_user_page_rights(?, ?, ?)";
             object ret = await ExecuteScalarAsync(sql, new OdbcParameter[] {
                 new OdbcParameter("@app_no", OdbcType.NVarChar) { Value = AppNo },
                 new OdbcParameter("@user_no", OdbcType.NVarChar) { Value = UserNo },
@@ -230,7 +230,7 @@ namespace FrameSDK.Services
         {
             // Table names a per-table function "detail_<table>", escaped the same way; actionType
             // is passed through unchanged.
-            string sql = "select dbo.[detail_" + Table?.Replace("]", "]]") + "](@xuser, @xaction, @xdt) ";
+            string sql = "select dbo.[detail_" + Table?.Replace("]", "]]") + "](?, ?, ?) ";
             object ret = await ExecuteScalarAsync(sql, new OdbcParameter[] {
                 new OdbcParameter("@xuser", OdbcType.NVarChar) { Value = UserNo },
                 new OdbcParameter("@xaction", OdbcType.Int) { Value = actionType },
@@ -243,7 +243,7 @@ namespace FrameSDK.Services
             // Both outputs are sent as NULL and read back after the call; @rs must be set by the
             // procedure, or the int cast below throws.
             OdbcParameter param = new OdbcParameter("@rs", OdbcType.Int) { Value = DBNull.Value, Direction = ParameterDirection.InputOutput };
-            OdbcParameter param1 = new OdbcParameter("@rs1", OdbcType.NVarChar) { Value = DBNull.Value, Direction = ParameterDirection.InputOutput };
+            OdbcParameter param1 = new OdbcParameter("@rs1", OdbcType.NVarChar, 8000) { Value = DBNull.Value, Direction = ParameterDirection.InputOutput };
             // The procedure is "save_<table>", with ']' in the table name doubled.
             await ODBCHelp.ExecuteNonQueryAsync(_connStr, "[save_" + Table?.Replace("]", "]]") + "]", new OdbcParameter[] {
                 new OdbcParameter("@uno", OdbcType.NVarChar) { Value = UserNo },

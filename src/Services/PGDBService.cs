@@ -45,7 +45,7 @@ namespace FrameSDK.Services
 
         public IBatchDBHelp GetBatchDB()
         {
-            return new BatchPGDBHelp();
+            return new BatchPGDBHelp(_connStr);
         }
 
         public IBatchDBHelp GetBatchDB(string connectionString)

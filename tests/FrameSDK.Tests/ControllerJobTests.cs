@@ -89,15 +89,17 @@ public class ControllerJobTests : IClassFixture<ExampleApp>
     }
 
     [Fact]
-    public async Task PageEditOfAMissingMenuAnswers500AndLogsTheError()
+    public async Task PageEditThatFailsAnswers500KeepsTheRightsAndLogsTheError()
     {
-        var system = TestDb.Unique("S");
+        var system = SeedMenus();
+        var autoid = TestDb.Scalar("""select autoid from menu where "systemNo" = $1 and "menuName" = 'Home'""", system);
         var before = TestDb.Count("select coalesce(max(autoid), 0) from error");
-        var body = $$"""{"autoid":-1,"seq":1,"fseq":0,"menuName":"Gone","sort":1,"systemNo":"{{system}}","rights":[{"rightsName":"add"}]}""";
-        var (status, _) = await Post("api/page/edit", body);
-        Assert.Equal(HttpStatusCode.InternalServerError, status);
-        Assert.Equal(0L, TestDb.Count("""select count(*) from rights where "systemNo" = $1""", system));
-        Assert.Equal(1L, TestDb.Count("""select count(*) from error where controller = 'Page' and action = 'PostEdit' and autoid > $1""", before));
+        var missing = $$"""{"autoid":-1,"seq":1,"fseq":0,"menuName":"Home","sort":1,"systemNo":"{{system}}","rights":[{"rightsName":"add"}]}""";
+        Assert.Equal(HttpStatusCode.InternalServerError, (await Post("api/page/edit", missing)).status);
+        var noRights = $$"""{"autoid":{{autoid}},"seq":1,"fseq":0,"menuName":"Home","sort":2,"systemNo":"{{system}}"}""";
+        Assert.Equal(HttpStatusCode.InternalServerError, (await Post("api/page/edit", noRights)).status);
+        Assert.Equal("view", TestDb.Scalar("""select string_agg("rightsName", ',') from rights where "systemNo" = $1 and "menuName" = 'Home'""", system));
+        Assert.Equal(2L, TestDb.Count("""select count(*) from error where controller = 'Page' and action = 'PostEdit' and autoid > $1""", before));
     }
 
     [Fact]

@@ -167,11 +167,12 @@ public class DbServiceTests : IDisposable
     }
 
     [Fact]
-    public async Task PgBatchSqlTextOpensAndClosesItsOwnConnection()
+    public async Task PgBatchSqlTextOpensAndClosesTheServicesOwnConnection()
     {
         var name = TestDb.Unique("n");
-        using (IBatchDBHelp batch = _db.GetBatchDB())
+        using (IBatchDBHelp batch = new PGDBService(TestDb.ConnectionString + ";Application Name=own").GetBatchDB())
         {
+            Assert.Equal("own", batch.ExecuteScalar("select current_setting('application_name')"));
             Assert.Equal(1, batch.ExecuteNonQuery($"insert into public.t_items(name, qty) values ('{name}', 1)"));
             Assert.Equal(1, await batch.ExecuteNonQueryAsync($"insert into public.t_items(name, qty) values ('{name}', 2)"));
             Assert.Equal(ConnectionState.Closed, batch.GetCommand().Connection!.State);

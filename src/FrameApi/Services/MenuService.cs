@@ -53,15 +53,18 @@ namespace FrameSDK.FrameApi.Services
 
         /// <summary>
         /// Replaces all rights of a menu with md.rights; returns 1 on success or the 500 status
-        /// code on any failure.
+        /// code on any failure, which keeps the old rights.
         /// </summary>
         public async Task<int> EditMenuAsync(MenuModel? md)
         {
             try
             {
+                // The delete and the save run in one transaction of the context, so a failure
+                // rolls both back.
+                await using var transaction = await DB.Database.BeginTransactionAsync();
                 // Rights for the menu are deleted by SQL first, so the rows added below do not
                 // collide with old ones.
-                await DBS.ExecuteNonQueryAsync("delete from public.rights where \"systemNo\"=@sno and \"menuName\"=@name",
+                await DB.Database.ExecuteSqlRawAsync("delete from public.rights where \"systemNo\"=@sno and \"menuName\"=@name",
                     new NpgsqlParameter("name", NpgsqlTypes.NpgsqlDbType.Varchar) { Value = md!.menuName },
                     new NpgsqlParameter("sno", NpgsqlTypes.NpgsqlDbType.Varchar) { Value = md.systemNo });
                 // The same rights rows are also marked for removal in the context, which is saved
@@ -77,6 +80,7 @@ namespace FrameSDK.FrameApi.Services
                     DB.Entry(r).State = EntityState.Added;
                 }
                 await DB.SaveChangesAsync();
+                await transaction.CommitAsync();
             }
             catch (Exception e)
             {

@@ -24,11 +24,16 @@ namespace FrameSDK.FrameApi.Services
         }
 
         /// <summary>
-        /// Always uses PostgreSQL parameters and casts, whatever DbType is set.
+        /// Like GetMenus: SqlClient parameters and no casts for "MSSQL", else the PostgreSQL form.
         /// </summary>
         public override async Task<string> GetMenu(string systemNo, int fseq, string rightsName)
         {
-            return (string)
+            return FrameConfig.DbType == "MSSQL" ?
+                (string)await DBS.ExecuteScalarAsync("select * from public.get_menu(@sno, @seq, @no) x",
+                    new Microsoft.Data.SqlClient.SqlParameter("seq", System.Data.SqlDbType.Int) { Value = fseq },
+                    new Microsoft.Data.SqlClient.SqlParameter("no", System.Data.SqlDbType.NVarChar) { Value = (object)rightsName ?? DBNull.Value },
+                    new Microsoft.Data.SqlClient.SqlParameter("sno", System.Data.SqlDbType.NVarChar) { Value = systemNo })
+            : (string)
                 await
                     DBS.ExecuteScalarAsync("select x from public.get_menu(@sno::varchar, @seq::integer, @no::varchar) x",
                         new NpgsqlParameter("seq", NpgsqlTypes.NpgsqlDbType.Integer) { Value = fseq },
