@@ -68,7 +68,7 @@ namespace FrameSDK.Logging
         /// </summary>
         public static void LogAction(this ILogger logger, string message, string info, params object[] args) 
         {
-            logger.Log(LogLevel.Debug, message, info, args);
+            logger.Log(LogLevel.Debug, message, args.Prepend(info).ToArray());
         }
 
         public static void LogAction(this ILogger logger,  string message, params object[] args)

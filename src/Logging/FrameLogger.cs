@@ -170,13 +170,18 @@ namespace FrameSDK.Logging
 
         /// <summary>
         /// Unlike Action(message, args), args format info, not message, and the level check is
-        /// skipped.
+        /// skipped. Called with two strings alone, as Action(message, args) would be, info also
+        /// fills a message that has a {0} placeholder.
         /// </summary>
         public void Action(string? message, string? info, params object[] args)
         {
             if (args.Length > 0)
             {
                 info = string.Format(info, args);
+            }
+            else if (message != null && message.Contains("{0"))
+            {
+                message = string.Format(message, info);
             }
             _service.Logging(LogLevel.None, _userNo, _userName, _controller, _action, null, null, null, info, message);
         }

@@ -42,29 +42,34 @@ namespace FrameSDK.Services
             }
         }
 
+        private static readonly object _InitLock = new object();
         private SqlCommand Command
         {
             get
             {
-                if (_Command == null)
+                // The lock makes the first callers build one command between them, not one each.
+                lock (_InitLock)
                 {
-                    // The command is built only once and then reused. Logging assigns every
-                    // parameter again on each call, so the defaults set here only define the
-                    // parameter names, types and sizes.
-                    _Command = new SqlCommand("[dbo].[add_log]", Connection);
-                    _Command.CommandType = CommandType.StoredProcedure;
-                    var xNul = DBNull.Value;
-                    _Command.Parameters.Add("@app", SqlDbType.NVarChar, 50).Value = _appName;
-                    _Command.Parameters.Add("@controller", SqlDbType.NVarChar, 50).Value = xNul;
-                    _Command.Parameters.Add("@action", SqlDbType.NVarChar, 50).Value = xNul;
-                    _Command.Parameters.Add("@uno", SqlDbType.NVarChar, 20).Value = xNul;
-                    _Command.Parameters.Add("@uname", SqlDbType.NVarChar, 50).Value = xNul;
-                    _Command.Parameters.Add("@level", SqlDbType.Int).Value = xNul;
-                    _Command.Parameters.Add("@stack", SqlDbType.NText).Value = xNul;
-                    _Command.Parameters.Add("@trace", SqlDbType.NText).Value = xNul;
-                    _Command.Parameters.Add("@info", SqlDbType.NText).Value = xNul;
-                    _Command.Parameters.Add("@msg", SqlDbType.NText).Value = xNul;
-                    _Command.Parameters.Add("@exMsg", SqlDbType.NText).Value = xNul;
+                    if (_Command == null)
+                    {
+                        // The command is built only once and then reused. Logging assigns every
+                        // parameter again on each call, so the defaults set here only define the
+                        // parameter names, types and sizes.
+                        _Command = new SqlCommand("[dbo].[add_log]", Connection);
+                        _Command.CommandType = CommandType.StoredProcedure;
+                        var xNul = DBNull.Value;
+                        _Command.Parameters.Add("@app", SqlDbType.NVarChar, 50).Value = _appName;
+                        _Command.Parameters.Add("@controller", SqlDbType.NVarChar, 50).Value = xNul;
+                        _Command.Parameters.Add("@action", SqlDbType.NVarChar, 50).Value = xNul;
+                        _Command.Parameters.Add("@uno", SqlDbType.NVarChar, 20).Value = xNul;
+                        _Command.Parameters.Add("@uname", SqlDbType.NVarChar, 50).Value = xNul;
+                        _Command.Parameters.Add("@level", SqlDbType.Int).Value = xNul;
+                        _Command.Parameters.Add("@stack", SqlDbType.NText).Value = xNul;
+                        _Command.Parameters.Add("@trace", SqlDbType.NText).Value = xNul;
+                        _Command.Parameters.Add("@info", SqlDbType.NText).Value = xNul;
+                        _Command.Parameters.Add("@msg", SqlDbType.NText).Value = xNul;
+                        _Command.Parameters.Add("@exMsg", SqlDbType.NText).Value = xNul;
+                    }
                 }
                 return _Command;
             }
@@ -72,7 +77,7 @@ namespace FrameSDK.Services
 
         public int Logging(LogLevel level, string userNo, string userName, string controller, string action, string stack, string trace, string exceptionMsg, string exceptionInfo, string message)
         {
-            _ThreadCount++;
+            System.Threading.Interlocked.Increment(ref _ThreadCount);
             SqlCommand xCnn = Command;
             // Access to the shared command is serialized here, because its parameter values and
             // its execution must not mix between concurrent calls.
@@ -110,7 +115,7 @@ namespace FrameSDK.Services
                     // The counter is clamped so it never goes below zero. The connection is closed
                     // only when the count reaches zero. Otherwise it stays open for other callers
                     // and waiting threads are pulsed.
-                    _ThreadCount--;
+                    System.Threading.Interlocked.Decrement(ref _ThreadCount);
                     if (_ThreadCount < 0) _ThreadCount = 0;
 
                     if (_ThreadCount == 0 && xCnn.Connection.State == ConnectionState.Open)

@@ -42,29 +42,34 @@ namespace FrameSDK.Services
         /// overwritten on each call, so every use must hold the lock on this object.
         /// </summary>
         private static NpgsqlCommand _Command;
+        private static readonly object _InitLock = new object();
         private NpgsqlCommand Command
         {
             get
             {
-                if (_Command == null)
+                // The lock makes the first callers build one command between them, not one each.
+                lock (_InitLock)
                 {
-                    var sqlText = "call public.add_log(@app, @controller, @action, @uno, @uname, @level, @stack, @trace, @info, @message, @exMessage);";
-                    _Command = new NpgsqlCommand(sqlText, Connection);
-                    var nullvalue = DBNull.Value;
-                    // The sizes given here (50, 20, 40000) are set on the parameters; values are
-                    // reassigned per call in Logging and these defaults are never sent on their
-                    // own.
-                    var paramApp = _Command.Parameters.Add("app", NpgsqlDbType.Varchar, 50); paramApp.Value = _appName;
-                    var paramController = _Command.Parameters.Add("controller", NpgsqlDbType.Varchar, 50); paramController.Value = nullvalue;
-                    var paramAction = _Command.Parameters.Add("action", NpgsqlDbType.Varchar); paramAction.Value = nullvalue;
-                    var paramUno = _Command.Parameters.Add("uno", NpgsqlDbType.Varchar, 20); paramUno.Value = nullvalue;
-                    var paramUname = _Command.Parameters.Add("uname", NpgsqlDbType.Varchar, 50); paramUname.Value = nullvalue;
-                    var paramLevel = _Command.Parameters.Add("level", NpgsqlDbType.Integer); paramLevel.Value = nullvalue;
-                    var paramStack = _Command.Parameters.Add("stack", NpgsqlDbType.Text); paramStack.Value = nullvalue;
-                    var paramTrace = _Command.Parameters.Add("trace", NpgsqlDbType.Text); paramTrace.Value = nullvalue;
-                    var paramInfo = _Command.Parameters.Add("info", NpgsqlDbType.Text); paramInfo.Value = nullvalue;
-                    var paramMessage = _Command.Parameters.Add("message", NpgsqlDbType.Varchar, 40000); paramMessage.Value = nullvalue;
-                    var paramExMessage = _Command.Parameters.Add("exMessage", NpgsqlDbType.Varchar, 40000); paramExMessage.Value = nullvalue;
+                    if (_Command == null)
+                    {
+                        var sqlText = "call public.add_log(@app, @controller, @action, @uno, @uname, @level, @stack, @trace, @info, @message, @exMessage);";
+                        _Command = new NpgsqlCommand(sqlText, Connection);
+                        var nullvalue = DBNull.Value;
+                        // The sizes given here (50, 20, 40000) are set on the parameters; values are
+                        // reassigned per call in Logging and these defaults are never sent on their
+                        // own.
+                        var paramApp = _Command.Parameters.Add("app", NpgsqlDbType.Varchar, 50); paramApp.Value = _appName;
+                        var paramController = _Command.Parameters.Add("controller", NpgsqlDbType.Varchar, 50); paramController.Value = nullvalue;
+                        var paramAction = _Command.Parameters.Add("action", NpgsqlDbType.Varchar); paramAction.Value = nullvalue;
+                        var paramUno = _Command.Parameters.Add("uno", NpgsqlDbType.Varchar, 20); paramUno.Value = nullvalue;
+                        var paramUname = _Command.Parameters.Add("uname", NpgsqlDbType.Varchar, 50); paramUname.Value = nullvalue;
+                        var paramLevel = _Command.Parameters.Add("level", NpgsqlDbType.Integer); paramLevel.Value = nullvalue;
+                        var paramStack = _Command.Parameters.Add("stack", NpgsqlDbType.Text); paramStack.Value = nullvalue;
+                        var paramTrace = _Command.Parameters.Add("trace", NpgsqlDbType.Text); paramTrace.Value = nullvalue;
+                        var paramInfo = _Command.Parameters.Add("info", NpgsqlDbType.Text); paramInfo.Value = nullvalue;
+                        var paramMessage = _Command.Parameters.Add("message", NpgsqlDbType.Varchar, 40000); paramMessage.Value = nullvalue;
+                        var paramExMessage = _Command.Parameters.Add("exMessage", NpgsqlDbType.Varchar, 40000); paramExMessage.Value = nullvalue;
+                    }
                 }
                 return _Command;
             }
@@ -79,8 +84,8 @@ namespace FrameSDK.Services
         public int Logging(LogLevel level, string userNo, string userName, string controller, string action, string stack, string trace, string exceptionMsg, string exceptionInfo, string message)
         {
             // The increment happens before the lock is taken, so waiting callers are counted and
-            // keep the connection open. It is not an atomic operation.
-            _ThreadCount++;
+            // keep the connection open. It is atomic, as callers count at the same time.
+            Interlocked.Increment(ref _ThreadCount);
             // Serialises use of the shared command and connection, since one Npgsql connection can
             // run only one command at a time.
             lock (Command)
@@ -116,7 +121,7 @@ namespace FrameSDK.Services
                 }
                 finally
                 {
-                    _ThreadCount--;
+                    Interlocked.Decrement(ref _ThreadCount);
                     // Clamped at zero so the counter cannot go negative and block the close
                     // condition for later calls.
                     if (_ThreadCount < 0) { _ThreadCount = 0; }

@@ -88,6 +88,21 @@ public class LoggingTests
     }
 
     [Fact]
+    public void ActionsFillTheirMessageWithEveryArgument()
+    {
+        using var services = TestDb.Services(level: "Debug");
+        var controller = TestDb.Unique("c");
+        Logger(services, controller).Action("user {0} in", "bob");
+        var row = Assert.Single(Rows("action", "controller", controller));
+        Assert.Equal("user bob in", row["message"]);
+
+        ILogger logger = new DBLoggerProvider().CreateLogger("Tests");
+        logger.InitLogger(services.GetRequiredService<ILoggerService>(), "", "", controller, "Run");
+        logger.LogAction("{Who} did {What} {When}", "bob", "it", "twice");
+        Assert.Equal("bob did it twice", Assert.Single(Rows("debug", "controller", controller))["message"]);
+    }
+
+    [Fact]
     public void FrameLoggerErrorWithAMessageRecordsTheStack()
     {
         using var services = TestDb.Services();

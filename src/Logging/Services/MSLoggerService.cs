@@ -35,28 +35,33 @@ namespace FrameSDK.Logging.Services
         /// values, so parameter names and sizes must match the add_log procedure.
         /// </summary>
         private static SqlCommand _Command;
+        private static readonly object _InitLock = new object();
         private SqlCommand Command
         {
             get
             {
-                if (_Command == null)
+                // The lock makes the first callers build one command between them, not one each.
+                lock (_InitLock)
                 {
-                    _Command = new SqlCommand("[dbo].[add_log]", Connection)
+                    if (_Command == null)
                     {
-                        CommandType = CommandType.StoredProcedure
-                    };
-                    DBNull dbNull = DBNull.Value;
-                    _Command.Parameters.Add("@app", SqlDbType.NVarChar, 50).Value = _appName;
-                    _Command.Parameters.Add("@controller", SqlDbType.NVarChar, 50).Value = dbNull;
-                    _Command.Parameters.Add("@action", SqlDbType.NVarChar, 50).Value = dbNull;
-                    _Command.Parameters.Add("@uno", SqlDbType.NVarChar, 20).Value = dbNull;
-                    _Command.Parameters.Add("@uname", SqlDbType.NVarChar, 50).Value = dbNull;
-                    _Command.Parameters.Add("@level", SqlDbType.Int).Value = dbNull;
-                    _Command.Parameters.Add("@stack", SqlDbType.NText).Value = dbNull;
-                    _Command.Parameters.Add("@trace", SqlDbType.NText).Value = dbNull;
-                    _Command.Parameters.Add("@info", SqlDbType.NText).Value = dbNull;
-                    _Command.Parameters.Add("@msg", SqlDbType.NText).Value = dbNull;
-                    _Command.Parameters.Add("@exMsg", SqlDbType.NText).Value = dbNull;
+                        _Command = new SqlCommand("[dbo].[add_log]", Connection)
+                        {
+                            CommandType = CommandType.StoredProcedure
+                        };
+                        DBNull dbNull = DBNull.Value;
+                        _Command.Parameters.Add("@app", SqlDbType.NVarChar, 50).Value = _appName;
+                        _Command.Parameters.Add("@controller", SqlDbType.NVarChar, 50).Value = dbNull;
+                        _Command.Parameters.Add("@action", SqlDbType.NVarChar, 50).Value = dbNull;
+                        _Command.Parameters.Add("@uno", SqlDbType.NVarChar, 20).Value = dbNull;
+                        _Command.Parameters.Add("@uname", SqlDbType.NVarChar, 50).Value = dbNull;
+                        _Command.Parameters.Add("@level", SqlDbType.Int).Value = dbNull;
+                        _Command.Parameters.Add("@stack", SqlDbType.NText).Value = dbNull;
+                        _Command.Parameters.Add("@trace", SqlDbType.NText).Value = dbNull;
+                        _Command.Parameters.Add("@info", SqlDbType.NText).Value = dbNull;
+                        _Command.Parameters.Add("@msg", SqlDbType.NText).Value = dbNull;
+                        _Command.Parameters.Add("@exMsg", SqlDbType.NText).Value = dbNull;
+                    }
                 }
                 return _Command;
             }
@@ -72,7 +77,7 @@ namespace FrameSDK.Logging.Services
             string trace, string exceptionMsg, string exceptionInfo, string message)
         {
             // Counts callers in flight, so the last one to finish can close the shared connection.
-            _ThreadCount++;
+            System.Threading.Interlocked.Increment(ref _ThreadCount);
 
 
             SqlCommand command = Command;
@@ -112,7 +117,7 @@ namespace FrameSDK.Logging.Services
                 }
                 finally
                 {
-                    _ThreadCount--;
+                    System.Threading.Interlocked.Decrement(ref _ThreadCount);
                     // Clamped at zero so a miscount can never leave the counter negative and stop
                     // the connection from closing.
                     if (_ThreadCount < 0)

@@ -31,31 +31,36 @@ namespace FrameSDK.Logging.Services
         private NpgsqlConnection Connection => _Connection ??= new NpgsqlConnection(_connStr);
 
         private static NpgsqlCommand _Command;
+        private static readonly object _InitLock = new object();
         private NpgsqlCommand Command
         {
             get
             {
-                if (_Command == null)
+                // The lock makes the first callers build one command between them, not one each.
+                lock (_InitLock)
                 {
-                    // Parameters are bound by name through the @ placeholders in the CALL text.
-                    // The names below must match those placeholders, and the placeholder order
-                    // must match the procedure's argument order.
-                    _Command = new NpgsqlCommand("call public.add_log(@app, @controller, @action, @uno, @uname, @level, @stack, @trace, @info, @message, @exMessage);", Connection);
-                    DBNull dbNull = DBNull.Value;
-                    _Command.Parameters.Add("app", NpgsqlTypes.NpgsqlDbType.Varchar, 50).Value = _appName;
-                    _Command.Parameters.Add("controller", NpgsqlTypes.NpgsqlDbType.Varchar, 50).Value = dbNull;
-                    _Command.Parameters.Add("action", NpgsqlTypes.NpgsqlDbType.Varchar).Value = dbNull;
-                    _Command.Parameters.Add("uno", NpgsqlTypes.NpgsqlDbType.Varchar, 20).Value = dbNull;
-                    _Command.Parameters.Add("uname", NpgsqlTypes.NpgsqlDbType.Varchar, 50).Value = dbNull;
-                    _Command.Parameters.Add("level", NpgsqlTypes.NpgsqlDbType.Integer).Value = dbNull;
-                    // stack, trace and info are sent as jsonb, so non-null text must be valid JSON
-                    // or the call fails.
-                    _Command.Parameters.Add("stack", NpgsqlTypes.NpgsqlDbType.Jsonb).Value = dbNull;
-                    _Command.Parameters.Add("trace", NpgsqlTypes.NpgsqlDbType.Jsonb).Value = dbNull;
-                    _Command.Parameters.Add("info", NpgsqlTypes.NpgsqlDbType.Jsonb).Value = dbNull;
-                    // message and exMessage are declared with a size of 40000.
-                    _Command.Parameters.Add("message", NpgsqlTypes.NpgsqlDbType.Varchar, 40000).Value = dbNull;
-                    _Command.Parameters.Add("exMessage", NpgsqlTypes.NpgsqlDbType.Varchar, 40000).Value = dbNull;
+                    if (_Command == null)
+                    {
+                        // Parameters are bound by name through the @ placeholders in the CALL text.
+                        // The names below must match those placeholders, and the placeholder order
+                        // must match the procedure's argument order.
+                        _Command = new NpgsqlCommand("call public.add_log(@app, @controller, @action, @uno, @uname, @level, @stack, @trace, @info, @message, @exMessage);", Connection);
+                        DBNull dbNull = DBNull.Value;
+                        _Command.Parameters.Add("app", NpgsqlTypes.NpgsqlDbType.Varchar, 50).Value = _appName;
+                        _Command.Parameters.Add("controller", NpgsqlTypes.NpgsqlDbType.Varchar, 50).Value = dbNull;
+                        _Command.Parameters.Add("action", NpgsqlTypes.NpgsqlDbType.Varchar).Value = dbNull;
+                        _Command.Parameters.Add("uno", NpgsqlTypes.NpgsqlDbType.Varchar, 20).Value = dbNull;
+                        _Command.Parameters.Add("uname", NpgsqlTypes.NpgsqlDbType.Varchar, 50).Value = dbNull;
+                        _Command.Parameters.Add("level", NpgsqlTypes.NpgsqlDbType.Integer).Value = dbNull;
+                        // stack, trace and info are sent as jsonb, so non-null text must be valid JSON
+                        // or the call fails.
+                        _Command.Parameters.Add("stack", NpgsqlTypes.NpgsqlDbType.Jsonb).Value = dbNull;
+                        _Command.Parameters.Add("trace", NpgsqlTypes.NpgsqlDbType.Jsonb).Value = dbNull;
+                        _Command.Parameters.Add("info", NpgsqlTypes.NpgsqlDbType.Jsonb).Value = dbNull;
+                        // message and exMessage are declared with a size of 40000.
+                        _Command.Parameters.Add("message", NpgsqlTypes.NpgsqlDbType.Varchar, 40000).Value = dbNull;
+                        _Command.Parameters.Add("exMessage", NpgsqlTypes.NpgsqlDbType.Varchar, 40000).Value = dbNull;
+                    }
                 }
                 return _Command;
             }
@@ -69,7 +74,7 @@ namespace FrameSDK.Logging.Services
             string trace, string exceptionMsg, string exceptionInfo, string message)
         {
             // Counts callers in flight, so the last one to finish closes the shared connection.
-            _ThreadCount++;
+            System.Threading.Interlocked.Increment(ref _ThreadCount);
 
 
             var command = Command;
@@ -106,7 +111,7 @@ namespace FrameSDK.Logging.Services
                 }
                 finally
                 {
-                    _ThreadCount--;
+                    System.Threading.Interlocked.Decrement(ref _ThreadCount);
                     // Never lets the counter go below zero, so the close check at zero can still
                     // be reached.
                     if (_ThreadCount < 0)
