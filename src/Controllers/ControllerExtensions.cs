@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Mvc;
 using FrameSDK.Results;
+using FrameSDK.StatusCodes;
 
 namespace FrameSDK.Controllers;
 
@@ -24,13 +25,13 @@ public static class ControllerExtensions
     [NonAction]
     public static IActionResult FrameError(this ControllerBase App)
     {
-        return new FrameResult(500);
+        return new FrameResult(FrameHttpCode.SystemError);
     }
 
     [NonAction]
     public static IActionResult FrameErrorJson(this ControllerBase App)
     {
-        return new FrameJsonResult(500);
+        return new FrameJsonResult(FrameHttpCode.SystemError);
     }
 
     [NonAction]
@@ -100,37 +101,37 @@ public static class ControllerExtensions
     [NonAction]
     public static IActionResult DuplicateData( this ControllerBase App )
     {
-        return new FrameJsonResult(472);
+        return new FrameJsonResult(FrameHttpCode.AlreadyExists);
     }
 
     [NonAction]
     public static IActionResult DuplicateData(this ControllerBase App , string data )
     {
-        return new FrameJsonResult(472, data);
+        return new FrameJsonResult(FrameHttpCode.AlreadyExists, data);
     }
 
      [NonAction]
     public static IActionResult DuplicateData( this ControllerBase App , object data )
     {
-        return new FrameJsonResult(472, data);
+        return new FrameJsonResult(FrameHttpCode.AlreadyExists, data);
     }
 
     [NonAction]
     public static IActionResult NotExists(this ControllerBase App)
     {
-        return new FrameJsonResult(571);
+        return new FrameJsonResult(FrameHttpCode.NotExists);
     }
 
      [NonAction]
     public static IActionResult NotExists(this ControllerBase App, string data)
     {
-        return new FrameJsonResult(571, data);
+        return new FrameJsonResult(FrameHttpCode.NotExists, data);
     }
     
     [NonAction]
     public static IActionResult NotExists( this ControllerBase App , object data )
     {
-        return new FrameJsonResult(571 , data );
+        return new FrameJsonResult(FrameHttpCode.NotExists, data );
     }
 
     [NonAction]

@@ -1,5 +1,6 @@
 using System.Text;
 using System.Text.Json;
+using FrameSDK.StatusCodes;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Infrastructure;
 using Microsoft.Net.Http.Headers;
@@ -36,7 +37,7 @@ public class FrameJsonResult : ActionResult, IStatusCodeActionResult
     /// </summary>
     public FrameJsonResult(Exception ex)
     {
-        this.StatusCode = 500;
+        this.StatusCode = FrameHttpCode.SystemError;
         _value = "{\"msg\":" + JsonSerializer.Serialize(ex.Message) + "}";
     }
 

@@ -7,6 +7,7 @@ using System.Data.Common;
 using FrameSDK.Help;
 using FrameSDK.Results;
 using FrameSDK.Authorizes;
+using FrameSDK.StatusCodes;
 using System.Text.Json;
 using System.Collections;
 
@@ -168,9 +169,9 @@ namespace FrameSDK.Services
             {
                 Console.WriteLine(ex.ToString());
             }
-            // 461 is returned when the procedure did not set @rs, including when the call threw;
-            // every out value except role is then null.
-            int ret = 461;
+            // NameOrPwdError (461) is returned when the procedure did not set @rs, including when
+            // the call threw; every out value except role is then null.
+            int ret = FrameHttpCode.NameOrPwdError;
             if (rs.Value != null && rs.Value != DBNull.Value)
             {
                 ret = (int)rs.Value;
