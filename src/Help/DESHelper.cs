@@ -11,7 +11,6 @@ namespace FrameSDK.Help
         public static string DesEncrypt(string normalTxt)
         {
             using DESCryptoServiceProvider descsp = new DESCryptoServiceProvider();
-            int intKeySize = descsp.KeySize;
 
             using MemoryStream mStream = new MemoryStream();
             using ICryptoTransform encryptor = descsp.CreateEncryptor(_KEY, _IV);

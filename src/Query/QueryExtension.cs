@@ -145,8 +145,7 @@ public static class QueryExtension
         model.PageNo = pageNo;
         model.RowCount = rowCount;
         //分页数据
-        tj = tj.Skip((pageNo - 1) * (int)model.PageSize!.Value).Take((int)model.PageSize!.Value);
-        return tj;
+        return tj.Skip((pageNo - 1) * (int)model.PageSize!.Value).Take((int)model.PageSize!.Value);
     }
 
     /// <summary>
@@ -211,8 +210,7 @@ public static class QueryExtension
         model.RowCount = rowCount;
         //分页数据
 
-        qy = qy.Skip((pageNo - 1) * (int)model.PageSize!.Value).Take((int)model.PageSize!.Value);
-        return qy;
+        return qy.Skip((pageNo - 1) * (int)model.PageSize!.Value).Take((int)model.PageSize!.Value);
     }
 
 

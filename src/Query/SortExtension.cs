@@ -150,8 +150,7 @@ public static class SortExtension
         // Expression.Property throws ArgumentException.
         var body = Expression.Property(parameter, prop);
         var selector = Expression.Lambda<Func<T, TKey>>(body, parameter);
-        query = query.OrderBy(selector);
-        return query;
+        return query.OrderBy(selector);
     }
 
     public static IQueryable<T> OrderByDesc<T, TKey>(IQueryable<T> query,
@@ -159,8 +158,7 @@ public static class SortExtension
     {
         var body = Expression.Property(parameter, prop);
         var selector = Expression.Lambda<Func<T, TKey>>(body, parameter);
-        query = query.OrderByDescending(selector);
-        return query;
+        return query.OrderByDescending(selector);
     }
 
     public static IQueryable<T> ThenByAsc<T, TKey>(IQueryable<T> query,
@@ -170,8 +168,7 @@ public static class SortExtension
         var selector = Expression.Lambda<Func<T, TKey>>(body, parameter);
         // The query must already come from OrderBy or OrderByDescending, or this cast throws
         // InvalidCastException. Keys are applied in call order, the first key first.
-        query = ((IOrderedQueryable<T>)query).ThenBy(selector);
-        return (IQueryable<T>)query;
+        return ((IOrderedQueryable<T>)query).ThenBy(selector);
     }
 
     public static IQueryable<T> ThenByDesc<T, TKey>(IQueryable<T> query,
@@ -179,8 +176,7 @@ public static class SortExtension
     {
         var body = Expression.Property(parameter, prop);
         var selector = Expression.Lambda<Func<T, TKey>>(body, parameter);
-        query = ((IOrderedQueryable<T>)query).ThenByDescending(selector);
-        return (IQueryable<T>)query;
+        return ((IOrderedQueryable<T>)query).ThenByDescending(selector);
     }
 
 }

@@ -72,8 +72,7 @@ public class FrameJsonResult : ActionResult, IStatusCodeActionResult
     /// </summary>
     public FrameJsonResult(string key, object value)
     {
-        var json = "{\"" + key + "\":" + JsonSerializer.Serialize(value, value.GetType()) + "}";
-        _value = json;
+        _value = "{\"" + key + "\":" + JsonSerializer.Serialize(value, value.GetType()) + "}";
     }
 
     /// <summary>
@@ -81,8 +80,7 @@ public class FrameJsonResult : ActionResult, IStatusCodeActionResult
     /// </summary>
     public FrameJsonResult(string key, string value)
     {
-        var json = "{\"" + key + "\":" + value + "}";
-        _value = json;
+        _value = "{\"" + key + "\":" + value + "}";
     }
 
     /// <summary>
@@ -91,8 +89,7 @@ public class FrameJsonResult : ActionResult, IStatusCodeActionResult
     public FrameJsonResult(int code,string key, string value)
     {
         this.StatusCode = code;
-        var json = "{\"" + key + "\":" + JsonSerializer.Serialize(value) + "}";
-        _value = json;
+        _value = "{\"" + key + "\":" + JsonSerializer.Serialize(value) + "}";
     }
 
     /// <summary>
@@ -101,8 +98,7 @@ public class FrameJsonResult : ActionResult, IStatusCodeActionResult
     public FrameJsonResult(int code,string key, object value)
     {
         this.StatusCode = code;
-        var json = "{\"" + key + "\":" + JsonSerializer.Serialize(value, value.GetType()) + "}";
-        _value = json;
+        _value = "{\"" + key + "\":" + JsonSerializer.Serialize(value, value.GetType()) + "}";
     }
 
     /// <summary>

@@ -59,7 +59,7 @@ namespace FrameSDK.Services
                     {
                         sb.Append(",");
                     }
-                    sb.Append("\"").Append(key).Append("\":").Append(JsonSerializer.Serialize(value, value.GetType(), (JsonSerializerOptions)null));
+                    sb.Append("\"").Append(key).Append("\":").Append(JsonSerializer.Serialize(value, value.GetType()));
                     isFirst = false;
                 }
             }

@@ -299,7 +299,7 @@ namespace FrameSDK.Services
 
             // Output parameter values are only filled in after the command has finished, so this
             // read must stay after the await. If the procedure never sets @rs, the result is null.
-            return ((SqlParameter)param).Value == DBNull.Value ? null : (string)((SqlParameter)param).Value;
+            return param.Value == DBNull.Value ? null : (string)param.Value;
         }
 
         public async Task<string> DetailAsync(string UserNo, string Table, int actionType, string data)
@@ -331,7 +331,7 @@ namespace FrameSDK.Services
             await MSDBHelp.ExecuteNonQueryAsync(_connStr, xcmd, ps, CommandType.StoredProcedure);
             // The procedure must always set @rs to an integer, because the cast to int throws if
             // @rs is still NULL. @rs1 may stay NULL and is then passed on as null.
-            return new SaveResult((int)((SqlParameter)param).Value, ((SqlParameter)param1).Value == DBNull.Value ? null : (string)((SqlParameter)param1).Value);
+            return new SaveResult((int)param.Value, param1.Value == DBNull.Value ? null : (string)param1.Value);
         }
 
         public async Task<string> DeleteAsync(string UserNo, string UserName, string table, string searcher, string data)
@@ -351,7 +351,7 @@ namespace FrameSDK.Services
 
             // There is no DBNull check here. The procedure must set @rs, because a NULL value
             // makes this cast throw.
-            return (string)((SqlParameter)param).Value;
+            return (string)param.Value;
         }
 
         #endregion

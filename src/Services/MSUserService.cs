@@ -230,9 +230,8 @@ namespace FrameSDK.Services
 
         public async Task<string> GetMenusForRoles(string systemNo)
         {
-            String ret = (string)(await MSDBHelp.ExecuteScalarAsync(_conn, "select * from public.get_role(@sno, null, 0) x"
+            return (string)(await MSDBHelp.ExecuteScalarAsync(_conn, "select * from public.get_role(@sno, null, 0) x"
                 , new SqlParameter("sno", SqlDbType.NVarChar) { Value = systemNo }));
-            return ret;
         }
     }
 }

@@ -58,17 +58,17 @@ namespace FrameSDK.Services
                         // The sizes given here (50, 20, 40000) are set on the parameters; values are
                         // reassigned per call in Logging and these defaults are never sent on their
                         // own.
-                        var paramApp = _Command.Parameters.Add("app", NpgsqlDbType.Varchar, 50); paramApp.Value = _appName;
-                        var paramController = _Command.Parameters.Add("controller", NpgsqlDbType.Varchar, 50); paramController.Value = nullvalue;
-                        var paramAction = _Command.Parameters.Add("action", NpgsqlDbType.Varchar); paramAction.Value = nullvalue;
-                        var paramUno = _Command.Parameters.Add("uno", NpgsqlDbType.Varchar, 20); paramUno.Value = nullvalue;
-                        var paramUname = _Command.Parameters.Add("uname", NpgsqlDbType.Varchar, 50); paramUname.Value = nullvalue;
-                        var paramLevel = _Command.Parameters.Add("level", NpgsqlDbType.Integer); paramLevel.Value = nullvalue;
-                        var paramStack = _Command.Parameters.Add("stack", NpgsqlDbType.Text); paramStack.Value = nullvalue;
-                        var paramTrace = _Command.Parameters.Add("trace", NpgsqlDbType.Text); paramTrace.Value = nullvalue;
-                        var paramInfo = _Command.Parameters.Add("info", NpgsqlDbType.Text); paramInfo.Value = nullvalue;
-                        var paramMessage = _Command.Parameters.Add("message", NpgsqlDbType.Varchar, 40000); paramMessage.Value = nullvalue;
-                        var paramExMessage = _Command.Parameters.Add("exMessage", NpgsqlDbType.Varchar, 40000); paramExMessage.Value = nullvalue;
+                        _Command.Parameters.Add("app", NpgsqlDbType.Varchar, 50).Value = _appName;
+                        _Command.Parameters.Add("controller", NpgsqlDbType.Varchar, 50).Value = nullvalue;
+                        _Command.Parameters.Add("action", NpgsqlDbType.Varchar).Value = nullvalue;
+                        _Command.Parameters.Add("uno", NpgsqlDbType.Varchar, 20).Value = nullvalue;
+                        _Command.Parameters.Add("uname", NpgsqlDbType.Varchar, 50).Value = nullvalue;
+                        _Command.Parameters.Add("level", NpgsqlDbType.Integer).Value = nullvalue;
+                        _Command.Parameters.Add("stack", NpgsqlDbType.Text).Value = nullvalue;
+                        _Command.Parameters.Add("trace", NpgsqlDbType.Text).Value = nullvalue;
+                        _Command.Parameters.Add("info", NpgsqlDbType.Text).Value = nullvalue;
+                        _Command.Parameters.Add("message", NpgsqlDbType.Varchar, 40000).Value = nullvalue;
+                        _Command.Parameters.Add("exMessage", NpgsqlDbType.Varchar, 40000).Value = nullvalue;
                     }
                 }
                 return _Command;
