@@ -72,8 +72,8 @@ namespace FrameSDK.Logging
         private void WriteLog<TState>(LogLevel logLevel, EventId eventId, TState state, Exception exception, Func<TState, Exception, string>? formatter)
         {
             string message = formatter?.Invoke(state, exception);
-            string stackStace = null;
-            string excepitonDetail = null;
+            string stackTrace = null;
+            string exceptionDetail = null;
             string info = message;
             string code = null;
             if (exception != null)
@@ -81,10 +81,10 @@ namespace FrameSDK.Logging
                 // With an exception, the stored message is its Message and the formatted text goes
                 // to info.
                 message = exception.Message;
-                excepitonDetail = exception.ToString();
+                exceptionDetail = exception.ToString();
             }
 
-            LoggingService.Logging(logLevel, _userNo, _userName, _controller, _action, stackStace, excepitonDetail, code, info, message);
+            LoggingService.Logging(logLevel, _userNo, _userName, _controller, _action, stackTrace, exceptionDetail, code, info, message);
         }
 
         /// <summary>

@@ -41,19 +41,19 @@ namespace FrameSDK.Logging
             // allows. LogLevel.None is the highest level, so Action entries always pass.
             if (level >= LogLevel.Information || FrameConfig.Level <= level)
             {
-                string? stackStace = null;
-                string? excepitonDetail = null;
+                string? stackTrace = null;
+                string? exceptionDetail = null;
                 string? code = null;
                 string? info = null;
                 if (exception != null)
                 {
                     // The exception message goes into code, not message.
                     code = exception.Message;
-                    excepitonDetail = exception.ToString();
+                    exceptionDetail = exception.ToString();
                 }
                 else if (isRecordStack)
                 {
-                    stackStace = new StackTrace().ToString();
+                    stackTrace = new StackTrace().ToString();
                 }
 
                 bool isnull = message == null;
@@ -70,7 +70,7 @@ namespace FrameSDK.Logging
                     message = string.Format(message, args);
                 }
 
-                _service.Logging(level, _userNo, _userName, _controller, _action, stackStace, excepitonDetail, code, info, message);
+                _service.Logging(level, _userNo, _userName, _controller, _action, stackTrace, exceptionDetail, code, info, message);
             }
         }
 
@@ -136,13 +136,13 @@ namespace FrameSDK.Logging
         public void ErrorX(Exception? exception, string? message, string? info, params object[] args)
         {
             string? code = null;
-            string? excepitonDetail = null;
-            string? stackStace = null;
+            string? exceptionDetail = null;
+            string? stackTrace = null;
 
             if (exception != null)
             {
                 code = exception.Message;
-                excepitonDetail = exception.ToString();
+                exceptionDetail = exception.ToString();
             }
 
             if (args.Length > 0)
@@ -150,7 +150,7 @@ namespace FrameSDK.Logging
                 info = string.Format(info, args);
             }
 
-            _service.Logging(LogLevel.Error, _userNo, _userName, _controller, _action, stackStace, excepitonDetail, code, info, message);
+            _service.Logging(LogLevel.Error, _userNo, _userName, _controller, _action, stackTrace, exceptionDetail, code, info, message);
         }
 
         public void Critical(string message, params object[] args)

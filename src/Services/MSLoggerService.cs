@@ -57,18 +57,18 @@ namespace FrameSDK.Services
                         // parameter names, types and sizes.
                         _Command = new SqlCommand("[dbo].[add_log]", Connection);
                         _Command.CommandType = CommandType.StoredProcedure;
-                        var xNul = DBNull.Value;
+                        var dbNull = DBNull.Value;
                         _Command.Parameters.Add("@app", SqlDbType.NVarChar, 50).Value = _appName;
-                        _Command.Parameters.Add("@controller", SqlDbType.NVarChar, 50).Value = xNul;
-                        _Command.Parameters.Add("@action", SqlDbType.NVarChar, 50).Value = xNul;
-                        _Command.Parameters.Add("@uno", SqlDbType.NVarChar, 20).Value = xNul;
-                        _Command.Parameters.Add("@uname", SqlDbType.NVarChar, 50).Value = xNul;
-                        _Command.Parameters.Add("@level", SqlDbType.Int).Value = xNul;
-                        _Command.Parameters.Add("@stack", SqlDbType.NText).Value = xNul;
-                        _Command.Parameters.Add("@trace", SqlDbType.NText).Value = xNul;
-                        _Command.Parameters.Add("@info", SqlDbType.NText).Value = xNul;
-                        _Command.Parameters.Add("@msg", SqlDbType.NText).Value = xNul;
-                        _Command.Parameters.Add("@exMsg", SqlDbType.NText).Value = xNul;
+                        _Command.Parameters.Add("@controller", SqlDbType.NVarChar, 50).Value = dbNull;
+                        _Command.Parameters.Add("@action", SqlDbType.NVarChar, 50).Value = dbNull;
+                        _Command.Parameters.Add("@uno", SqlDbType.NVarChar, 20).Value = dbNull;
+                        _Command.Parameters.Add("@uname", SqlDbType.NVarChar, 50).Value = dbNull;
+                        _Command.Parameters.Add("@level", SqlDbType.Int).Value = dbNull;
+                        _Command.Parameters.Add("@stack", SqlDbType.NText).Value = dbNull;
+                        _Command.Parameters.Add("@trace", SqlDbType.NText).Value = dbNull;
+                        _Command.Parameters.Add("@info", SqlDbType.NText).Value = dbNull;
+                        _Command.Parameters.Add("@msg", SqlDbType.NText).Value = dbNull;
+                        _Command.Parameters.Add("@exMsg", SqlDbType.NText).Value = dbNull;
                     }
                 }
                 return _Command;
@@ -78,37 +78,37 @@ namespace FrameSDK.Services
         public int Logging(LogLevel level, string userNo, string userName, string controller, string action, string stack, string trace, string exceptionMsg, string exceptionInfo, string message)
         {
             System.Threading.Interlocked.Increment(ref _ThreadCount);
-            SqlCommand xCnn = Command;
+            SqlCommand command = Command;
             // Access to the shared command is serialized here, because its parameter values and
             // its execution must not mix between concurrent calls.
-            lock (xCnn)
+            lock (command)
             {
-                object xNul = DBNull.Value;
+                object dbNull = DBNull.Value;
                 // Every parameter is set again on each call, so values from an earlier entry
                 // cannot carry over. A null argument is sent as SQL NULL.
-                xCnn.Parameters["@app"].Value = _appName;
-                xCnn.Parameters["@controller"].Value = controller ?? xNul;
-                xCnn.Parameters["@action"].Value = action ?? xNul;
-                xCnn.Parameters["@uno"].Value = userNo ?? xNul;
-                xCnn.Parameters["@uname"].Value = userName ?? xNul;
+                command.Parameters["@app"].Value = _appName;
+                command.Parameters["@controller"].Value = controller ?? dbNull;
+                command.Parameters["@action"].Value = action ?? dbNull;
+                command.Parameters["@uno"].Value = userNo ?? dbNull;
+                command.Parameters["@uname"].Value = userName ?? dbNull;
                 // The LogLevel is stored as its numeric value. For example, LogLevel.Error is
                 // stored as 4.
-                xCnn.Parameters["@level"].Value = (int)level;
-                xCnn.Parameters["@stack"].Value = stack ?? xNul;
-                xCnn.Parameters["@trace"].Value = trace ?? xNul;
-                xCnn.Parameters["@info"].Value = exceptionInfo ?? xNul;
-                xCnn.Parameters["@msg"].Value = message ?? xNul;
-                xCnn.Parameters["@exMsg"].Value = exceptionMsg ?? xNul;
+                command.Parameters["@level"].Value = (int)level;
+                command.Parameters["@stack"].Value = stack ?? dbNull;
+                command.Parameters["@trace"].Value = trace ?? dbNull;
+                command.Parameters["@info"].Value = exceptionInfo ?? dbNull;
+                command.Parameters["@msg"].Value = message ?? dbNull;
+                command.Parameters["@exMsg"].Value = exceptionMsg ?? dbNull;
 
                 try
                 {
                     // The connection is opened only when it is closed, because an earlier call may
                     // have left it open.
-                    if (xCnn.Connection.State == ConnectionState.Closed)
+                    if (command.Connection.State == ConnectionState.Closed)
                     {
-                        xCnn.Connection.Open();
+                        command.Connection.Open();
                     }
-                    xCnn.ExecuteNonQuery();
+                    command.ExecuteNonQuery();
                 }
                 finally
                 {
@@ -118,13 +118,13 @@ namespace FrameSDK.Services
                     System.Threading.Interlocked.Decrement(ref _ThreadCount);
                     if (_ThreadCount < 0) _ThreadCount = 0;
 
-                    if (_ThreadCount == 0 && xCnn.Connection.State == ConnectionState.Open)
+                    if (_ThreadCount == 0 && command.Connection.State == ConnectionState.Open)
                     {
-                        xCnn.Connection.Close();
+                        command.Connection.Close();
                     }
                     else
                     {
-                        System.Threading.Monitor.PulseAll(xCnn);
+                        System.Threading.Monitor.PulseAll(command);
                     }
                 }
             }
@@ -143,14 +143,14 @@ namespace FrameSDK.Services
             {
                 using (var cmd = new SqlCommand("[add_login_log]", conn) { CommandType = CommandType.StoredProcedure })
                 {
-                    object xNul = DBNull.Value;
+                    object dbNull = DBNull.Value;
                     cmd.Parameters.Add("@app", SqlDbType.NVarChar).Value = FrameConfig.AppName;
-                    cmd.Parameters.Add("@uno", SqlDbType.NVarChar).Value = userNo ?? xNul;
-                    cmd.Parameters.Add("@uname", SqlDbType.NVarChar).Value = userName ?? xNul;
-                    cmd.Parameters.Add("@ip", SqlDbType.NVarChar).Value = ip ?? xNul;
-                    cmd.Parameters.Add("@proxy", SqlDbType.NVarChar).Value = proxy ?? xNul;
+                    cmd.Parameters.Add("@uno", SqlDbType.NVarChar).Value = userNo ?? dbNull;
+                    cmd.Parameters.Add("@uname", SqlDbType.NVarChar).Value = userName ?? dbNull;
+                    cmd.Parameters.Add("@ip", SqlDbType.NVarChar).Value = ip ?? dbNull;
+                    cmd.Parameters.Add("@proxy", SqlDbType.NVarChar).Value = proxy ?? dbNull;
                     cmd.Parameters.Add("@result", SqlDbType.SmallInt).Value = result;
-                    cmd.Parameters.Add("@remark", SqlDbType.NVarChar).Value = remark ?? xNul;
+                    cmd.Parameters.Add("@remark", SqlDbType.NVarChar).Value = remark ?? dbNull;
 
                     // The Open call is outside the try, so a failure to connect reaches the
                     // caller. Errors while executing are only written to the console, and the
