@@ -8,13 +8,13 @@ public static class ControllerExtensions
 {
 
     [NonAction]
-    public static IActionResult FrameResult(this ControllerBase App, int code)
+    public static IActionResult FrameResult(this ControllerBase controller, int code)
     {
         return new FrameResult(code);
     }
     
     [NonAction]
-    public static IActionResult FrameResult(this ControllerBase App, int code,string value)
+    public static IActionResult FrameResult(this ControllerBase controller, int code,string value)
     {
         return new FrameResult(code,value);
     }
@@ -23,73 +23,73 @@ public static class ControllerExtensions
     /// Returns a plain result with code 500, while FrameErrorJson returns a JSON result.
     /// </summary>
     [NonAction]
-    public static IActionResult FrameError(this ControllerBase App)
+    public static IActionResult FrameError(this ControllerBase controller)
     {
         return new FrameResult(FrameHttpCode.SystemError);
     }
 
     [NonAction]
-    public static IActionResult FrameErrorJson(this ControllerBase App)
+    public static IActionResult FrameErrorJson(this ControllerBase controller)
     {
         return new FrameJsonResult(FrameHttpCode.SystemError);
     }
 
     [NonAction]
-    public static IActionResult FrameErrorJson(this ControllerBase App, Exception ex)
+    public static IActionResult FrameErrorJson(this ControllerBase controller, Exception ex)
     {
         return new FrameJsonResult(ex);
     }
 
     [NonAction]
-    public static IActionResult FrameJson(this ControllerBase App, string data)
+    public static IActionResult FrameJson(this ControllerBase controller, string data)
     {
         return new FrameJsonResult(data);
     }
 
     [NonAction]
-    public static IActionResult FrameJson(this ControllerBase App, int data)
+    public static IActionResult FrameJson(this ControllerBase controller, int data)
     {
         return new FrameJsonResult(data);
     }
 
     [NonAction]
-    public static IActionResult FrameJson(this ControllerBase App, object data)
+    public static IActionResult FrameJson(this ControllerBase controller, object data)
     {
         return new FrameJsonResult(data);
     }
 
     [NonAction]
-    public static IActionResult FrameJson(this ControllerBase App, int rs, string value)
+    public static IActionResult FrameJson(this ControllerBase controller, int rs, string value)
     {
         return new FrameJsonResult(rs, value);
     }
 
     [NonAction]
-    public static IActionResult FrameJson(this ControllerBase App, int rs, object value)
+    public static IActionResult FrameJson(this ControllerBase controller, int rs, object value)
     {
         return new FrameJsonResult(rs, value);
     }
 
     [NonAction]
-    public static IActionResult FrameJson(this ControllerBase App, int rs, string key, string value)
+    public static IActionResult FrameJson(this ControllerBase controller, int rs, string key, string value)
     {
         return new FrameJsonResult(rs, key, value);
     }
 
     [NonAction]
-    public static IActionResult FrameJson(this ControllerBase App, int rs, string key, object value)
+    public static IActionResult FrameJson(this ControllerBase controller, int rs, string key, object value)
     {
         return new FrameJsonResult(rs, key, value);
     }
 
     [NonAction]
-    public static IActionResult FrameJson(this ControllerBase App, string key, object value)
+    public static IActionResult FrameJson(this ControllerBase controller, string key, object value)
     {
         return new FrameJsonResult(key, value);
     }
 
     [NonAction]
-    public static IActionResult FrameJson(this ControllerBase App, string key, string value)
+    public static IActionResult FrameJson(this ControllerBase controller, string key, string value)
     {
         return new FrameJsonResult(key, value);
     }
@@ -99,37 +99,37 @@ public static class ControllerExtensions
     /// overload of a kind together.
     /// </summary>
     [NonAction]
-    public static IActionResult DuplicateData( this ControllerBase App )
+    public static IActionResult DuplicateData( this ControllerBase controller )
     {
         return new FrameJsonResult(FrameHttpCode.AlreadyExists);
     }
 
     [NonAction]
-    public static IActionResult DuplicateData(this ControllerBase App , string data )
+    public static IActionResult DuplicateData(this ControllerBase controller , string data )
     {
         return new FrameJsonResult(FrameHttpCode.AlreadyExists, data);
     }
 
      [NonAction]
-    public static IActionResult DuplicateData( this ControllerBase App , object data )
+    public static IActionResult DuplicateData( this ControllerBase controller , object data )
     {
         return new FrameJsonResult(FrameHttpCode.AlreadyExists, data);
     }
 
     [NonAction]
-    public static IActionResult NotExists(this ControllerBase App)
+    public static IActionResult NotExists(this ControllerBase controller)
     {
         return new FrameJsonResult(FrameHttpCode.NotExists);
     }
 
      [NonAction]
-    public static IActionResult NotExists(this ControllerBase App, string data)
+    public static IActionResult NotExists(this ControllerBase controller, string data)
     {
         return new FrameJsonResult(FrameHttpCode.NotExists, data);
     }
     
     [NonAction]
-    public static IActionResult NotExists( this ControllerBase App , object data )
+    public static IActionResult NotExists( this ControllerBase controller , object data )
     {
         return new FrameJsonResult(FrameHttpCode.NotExists, data );
     }

@@ -9,6 +9,6 @@ namespace FrameSDK.FrameApi.Controllers
     /// </summary>
     public abstract class ModuleController : BaseController<ModuleService, ModuleModel>
     {
-        public ModuleController(ModuleService us) : base(us) { }
+        public ModuleController(ModuleService service) : base(service) { }
     }
 }

@@ -12,7 +12,7 @@ namespace FrameSDK.FrameApi.Controllers
     /// </summary>
     public abstract class PageController : BaseController<MenuService, MenuModel>
     {
-        public PageController(MenuService us) : base(us) { }
+        public PageController(MenuService service) : base(service) { }
 
         [HttpGet("menu/{systemNo}")]
         public async Task<IActionResult> GetMenuDetail(string systemNo)

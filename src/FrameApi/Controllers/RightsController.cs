@@ -12,7 +12,7 @@ namespace FrameSDK.FrameApi.Controllers
     /// </summary>
     public abstract class RightsController : BaseController<RightsService, RightsModel>
     {
-        public RightsController(RightsService us) : base(us) { }
+        public RightsController(RightsService service) : base(service) { }
 
         [HttpGet("module/{systemNo}")]
         public async Task<Array> GetModule(string systemNo)

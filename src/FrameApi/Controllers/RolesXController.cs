@@ -13,8 +13,8 @@ namespace FrameSDK.FrameApi.Controllers
     /// </summary>
     public abstract class RolesXController : BaseControllerX<TRolesXService>
     {
-        public RolesXController(TRolesXService us)
-            : base(us)
+        public RolesXController(TRolesXService service)
+            : base(service)
         {
         }
 

@@ -26,18 +26,18 @@ namespace FrameSDK.FrameApi.Services
         /// <summary>
         /// Like GetMenus: SqlClient parameters and no casts for "MSSQL", else the PostgreSQL form.
         /// </summary>
-        public override async Task<string> GetMenu(string systemNo, int fseq, string rightsName)
+        public override async Task<string> GetMenu(string systemNo, int fseq, string roleName)
         {
             return FrameConfig.DbType == "MSSQL" ?
                 (string)await DBS.ExecuteScalarAsync("select * from public.get_menu(@sno, @seq, @no) x",
                     new Microsoft.Data.SqlClient.SqlParameter("seq", System.Data.SqlDbType.Int) { Value = fseq },
-                    new Microsoft.Data.SqlClient.SqlParameter("no", System.Data.SqlDbType.NVarChar) { Value = (object)rightsName ?? DBNull.Value },
+                    new Microsoft.Data.SqlClient.SqlParameter("no", System.Data.SqlDbType.NVarChar) { Value = (object)roleName ?? DBNull.Value },
                     new Microsoft.Data.SqlClient.SqlParameter("sno", System.Data.SqlDbType.NVarChar) { Value = systemNo })
             : (string)
                 await
                     DBS.ExecuteScalarAsync("select x from public.get_menu(@sno::varchar, @seq::integer, @no::varchar) x",
                         new NpgsqlParameter("seq", NpgsqlTypes.NpgsqlDbType.Integer) { Value = fseq },
-                        new NpgsqlParameter("no", NpgsqlTypes.NpgsqlDbType.Varchar) { Value = (object)rightsName ?? DBNull.Value },
+                        new NpgsqlParameter("no", NpgsqlTypes.NpgsqlDbType.Varchar) { Value = (object)roleName ?? DBNull.Value },
                         new NpgsqlParameter("sno", NpgsqlTypes.NpgsqlDbType.Varchar) { Value = systemNo });
         }
     }

@@ -26,13 +26,13 @@ namespace FrameSDK.FrameApi.Services
         /// <summary>
         /// Always uses PostgreSQL parameters and casts, whatever DbType is set.
         /// </summary>
-        public override async Task<string> GetMenu(string systemNo, int fseq, string rightsName)
+        public override async Task<string> GetMenu(string systemNo, int fseq, string roleName)
         {
             return (string)
                 await
                     DBS.ExecuteScalarAsync("select x from public.get_menu(@sno::varchar, @seq::integer, @no::varchar) x",
                         new NpgsqlParameter("seq", NpgsqlTypes.NpgsqlDbType.Integer) { Value = fseq },
-                        new NpgsqlParameter("no", NpgsqlTypes.NpgsqlDbType.Varchar) { Value = (object)rightsName ?? DBNull.Value },
+                        new NpgsqlParameter("no", NpgsqlTypes.NpgsqlDbType.Varchar) { Value = (object)roleName ?? DBNull.Value },
                         new NpgsqlParameter("sno", NpgsqlTypes.NpgsqlDbType.Varchar) { Value = systemNo });
         }
     }

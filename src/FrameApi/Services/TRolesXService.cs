@@ -11,7 +11,7 @@ namespace FrameSDK.FrameApi.Services
     public abstract class TRolesXService : BaseServiceX
     {
         public abstract Task<string> GetMenus(string systemNo);
-        public abstract Task<string> GetMenu(string systemNo, int fseq, string rightsName);
+        public abstract Task<string> GetMenu(string systemNo, int fseq, string roleName);
 
         protected TRolesXService(IServiceProvider serviceProvider, DbContext context) : base(serviceProvider, context) { }
     }

@@ -9,8 +9,8 @@ namespace FrameSDK.FrameApi.Controllers.Log
     /// </summary>
     public abstract class ActionController : BaseController<ActionService, ActionModel>
     {
-        public ActionController(ActionService us)
-            : base(us)
+        public ActionController(ActionService service)
+            : base(service)
         {
 
         }

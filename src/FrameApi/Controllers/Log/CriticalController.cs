@@ -9,8 +9,8 @@ namespace FrameSDK.FrameApi.Controllers.Log
     /// </summary>
     public abstract class CriticalController : BaseController<CriticalService, CriticalModel>
     {
-        public CriticalController(CriticalService us)
-            : base(us)
+        public CriticalController(CriticalService service)
+            : base(service)
         {
 
         }

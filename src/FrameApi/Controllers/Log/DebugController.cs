@@ -9,8 +9,8 @@ namespace FrameSDK.FrameApi.Controllers.Log
     /// </summary>
     public abstract class DebugController : BaseController<DebugService, DebugModel>
     {
-        public DebugController(DebugService us)
-            : base(us)
+        public DebugController(DebugService service)
+            : base(service)
         {
 
         }

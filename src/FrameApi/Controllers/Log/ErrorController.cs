@@ -9,8 +9,8 @@ namespace FrameSDK.FrameApi.Controllers.Log
     /// </summary>
     public abstract class ErrorController : BaseController<ErrorService, ErrorModel>
     {
-        public ErrorController(ErrorService us)
-            : base(us)
+        public ErrorController(ErrorService service)
+            : base(service)
         {
 
         }

@@ -9,8 +9,8 @@ namespace FrameSDK.FrameApi.Controllers.Log
     /// </summary>
     public abstract class InfoController : BaseController<InfoService, InfoModel>
     {
-        public InfoController(InfoService us)
-            : base(us)
+        public InfoController(InfoService service)
+            : base(service)
         {
 
         }

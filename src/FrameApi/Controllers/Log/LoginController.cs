@@ -9,8 +9,8 @@ namespace FrameSDK.FrameApi.Controllers.Log
     /// </summary>
     public abstract class LoginController : BaseController<LogLoginService, LoginModel>
     {
-        public LoginController(LogLoginService us)
-            : base(us)
+        public LoginController(LogLoginService service)
+            : base(service)
         {
 
         }

@@ -9,8 +9,8 @@ namespace FrameSDK.FrameApi.Controllers.Log
     /// </summary>
     public abstract class TraceController : BaseController<TraceService, TraceModel>
     {
-        public TraceController(TraceService us)
-            : base(us)
+        public TraceController(TraceService service)
+            : base(service)
         {
 
         }

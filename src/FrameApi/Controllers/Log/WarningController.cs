@@ -9,8 +9,8 @@ namespace FrameSDK.FrameApi.Controllers.Log
     /// </summary>
     public abstract class WarningController : BaseController<WarningService, WarningModel>
     {
-        public WarningController(WarningService us)
-            : base(us)
+        public WarningController(WarningService service)
+            : base(service)
         {
 
         }
