@@ -239,12 +239,12 @@ public static class QueryExtension
     /// <summary>
     /// WMS专用，支持Query 参数
     /// </summary>
-    /// <typeparam name="IModelBase"></typeparam>
+    /// <typeparam name="TEntity"></typeparam>
     /// <param name="table"></param>
     /// <param name="model"></param>
     /// <param name="prefix"></param>
     /// <returns></returns>
-    public static object ListWhereX<IModelBase>(this IQueryable<IModelBase> table, Models.QueryModel model, string prefix = "") where IModelBase : class
+    public static object ListWhereX<TEntity>(this IQueryable<TEntity> table, Models.QueryModel model, string prefix = "") where TEntity : class
     {
         var qy = table.Where(model, prefix);
 

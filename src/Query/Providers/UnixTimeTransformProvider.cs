@@ -38,12 +38,12 @@ public class UnixTimeTransformProvider : ITransformProvider
 {
     public bool Match(ConditionItem item, Type type)
     {
-        var typeUtil = TypeUtil.GetUnNullableType(type);
+        var underlyingType = TypeUtil.GetUnNullableType(type);
         // Applies only when the field is int, long or DateTime (nullable or not), the value is not
         // already that type, and its text contains '-', as dashed dates do.
-        return ((typeUtil == typeof(int) && !(item.Value is int))
-            || (typeUtil == typeof(Int64) && !(item.Value is Int64))
-            || (typeUtil == typeof(DateTime) && !(item.Value is DateTime)))
+        return ((underlyingType == typeof(int) && !(item.Value is int))
+            || (underlyingType == typeof(Int64) && !(item.Value is Int64))
+            || (underlyingType == typeof(DateTime) && !(item.Value is DateTime)))
             && item.Value.ToString().Contains("-");
     }
 
